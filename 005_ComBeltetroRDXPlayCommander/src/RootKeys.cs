@@ -1,0 +1,11 @@
+namespace Com.Beltetro.RD.XPlayCommander {
+    /// <summary>
+    /// Values are the predefined Win32 registry root key handles.
+    /// </summary>
+    internal enum RootKeys : uint {
+        ClassesRoot = 0x80000000,
+        CurrentUser = 0x80000001,
+        LocalMachine = 0x80000002,
+        Users = 0x80000003,
+    }
+}
