@@ -247,7 +247,7 @@ namespace Com.Beltetro.RD.Core.CommonUtils.Security
 			SAL.Mode = System.Security.Cryptography.CipherMode.ECB;
 
 			if (ReadKeyFromConfig)
-				KeyIVSTR = RU.ReadReg(ConfigKeyName,"").ToString();
+				KeyIVSTR = RU.ReadReg(ConfigKeyName,(object)"").ToString();
 
 		}
 		public byte[] KeyIV {
