@@ -290,8 +290,14 @@ namespace Com.Beltetro.RD.Core.Communcations
     {
         private TcpListener Listener;
 
-        public string HostName { get; set; }
-        public string HostIP { get; set; }
+        private string Host;
+        private bool HostIsIP;
+
+        /// <summary>The name to listen on; setting it drops HostIP.</summary>
+        public string HostName { get { return HostIsIP ? null : Host; } set { Host = value; HostIsIP = false; } }
+
+        /// <summary>The address to listen on; setting it drops HostName.</summary>
+        public string HostIP { get { return HostIsIP ? Host : null; } set { Host = value; HostIsIP = true; } }
         public int HostPort { get; set; }
 
         public void StartServer()

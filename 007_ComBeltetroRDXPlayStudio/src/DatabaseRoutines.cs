@@ -101,7 +101,7 @@ namespace Com.Beltetro.RD.XPlayStudio
                     myReg = Registry.LocalMachine.OpenSubKey("SOFTWARE\\BELTETRO\\XPlayStudio");
 
                     string mymainpath = System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase;
-                    mymainpath = mymainpath.Substring(mymainpath.LastIndexOf("///") + 3, mymainpath.Length - (mymainpath.LastIndexOf("///") + 3));
+                    mymainpath = new Uri(mymainpath).LocalPath;
 
                     string DefaultPath = Path.GetDirectoryName(mymainpath) + "\\DBXPlayStudio.xml";
 

@@ -96,16 +96,47 @@ namespace Com.Beltetro.RD.XPlayStudio
 				try
 				{
 					string Pathtmp = System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase;
-					Pathtmp = Pathtmp.Substring(Pathtmp.LastIndexOf("///") +3,Pathtmp.Length - (Pathtmp.LastIndexOf("///") +3));
+					Pathtmp = new Uri(Pathtmp).LocalPath;
 					string defVal = Path.GetDirectoryName(Pathtmp) + @"\";
 					strResult = defVal;
-					strResult = cu.ReadReg("ProfilePath",defVal);
+					strResult = cu.ReadReg("ProfilePath",(object)defVal).ToString();
 				}
 				catch
 				{
 				} 
 				return strResult;
 			}
+		}
+
+		/// <summary>
+		/// Creates the encoder on myThread, joins its events, sets up the session and starts it.
+		/// Returns false when the session could not be set up or started.
+		/// </summary>
+		public bool StartEncoder()
+		{
+			bool Started = false;
+			myThread = new System.Threading.Thread(delegate()
+			{
+				try
+				{
+					WMEncoderClass NewEncoder = new WMEncoderClass();
+					NewEncoder.OnStateChange += new _IWMEncoderEvents_OnStateChangeEventHandler(XPlayStudioEncoderCore_OnStateChange);
+					NewEncoder.OnSourceStateChange += new _IWMEncoderEvents_OnSourceStateChangeEventHandler(XPlayStudioEncoderCore_OnSourceStateChange);
+					NewEncoder.OnDeviceControlStateChange += new _IWMEncoderEvents_OnDeviceControlStateChangeEventHandler(EncoderCore_OnDeviceControlStateChange);
+					Encoder = NewEncoder;
+					if (CreateEncoder())
+					{
+						Encoder.Start();
+						Started = true;
+					}
+				}
+				catch
+				{
+				}
+			});
+			myThread.Start();
+			myThread.Join();
+			return Started;
 		}
 
 		private bool CreateEncoder() 
@@ -272,7 +303,7 @@ namespace Com.Beltetro.RD.XPlayStudio
 						objAudioSrc = objSrcGrp.AddSource(WMEncoderLib.WMENC_SOURCE_TYPE.WMENC_AUDIO);
 						objVideoSrc = 
 							(WMEncoderLib.IWMEncVideoSource2)objSrcGrp.AddSource(WMEncoderLib.WMENC_SOURCE_TYPE.WMENC_VIDEO);
-						if(TempPII.SourceAudio.IndexOf(":\\") > 0)
+						if(TempPII.SourceAudio.IndexOf(":\\") > 0 || Path.IsPathRooted(TempPII.SourceAudio))
 						{
 							SourceInput = TempPII.SourceAudio;
 						}
@@ -281,7 +312,7 @@ namespace Com.Beltetro.RD.XPlayStudio
 							SourceInput = "DEVICE://"+TempPII.SourceAudio;
 						}
 						objAudioSrc.SetInput(SourceInput, "", "");
-						if(TempPII.SourceVideo.IndexOf(":\\") > 0)
+						if(TempPII.SourceVideo.IndexOf(":\\") > 0 || Path.IsPathRooted(TempPII.SourceVideo))
 						{
 							SourceInput = TempPII.SourceVideo;
 						}
@@ -294,7 +325,7 @@ namespace Com.Beltetro.RD.XPlayStudio
 						break;
 					case ContentType.Audio:
 						objAudioSrc = objSrcGrp.AddSource(WMEncoderLib.WMENC_SOURCE_TYPE.WMENC_AUDIO);
-						if(TempPII.SourceAudio.IndexOf(":\\") > 0)
+						if(TempPII.SourceAudio.IndexOf(":\\") > 0 || Path.IsPathRooted(TempPII.SourceAudio))
 						{
 							SourceInput = TempPII.SourceAudio;
 						}
@@ -306,7 +337,7 @@ namespace Com.Beltetro.RD.XPlayStudio
 						break;
 					case ContentType.Video:
 						objVideoSrc = (WMEncoderLib.IWMEncVideoSource2)objSrcGrp.AddSource(WMEncoderLib.WMENC_SOURCE_TYPE.WMENC_VIDEO);
-						if(TempPII.SourceVideo.IndexOf(":\\") > 0)
+						if(TempPII.SourceVideo.IndexOf(":\\") > 0 || Path.IsPathRooted(TempPII.SourceVideo))
 						{
 							SourceInput = TempPII.SourceVideo;
 						}
@@ -580,7 +611,7 @@ namespace Com.Beltetro.RD.XPlayStudio
 						{
 							CommonUtilsClass cu = new CommonUtilsClass();
 							cu.REG_KEY = "XPlayStudio";
-							if(Convert.ToBoolean(cu.ReadReg("IsPPC2002",false.ToString())))
+							if(Convert.ToBoolean(cu.ReadReg("IsPPC2002",(object)false.ToString())))
 							{
 								strSkin = "Windows Media Video V8";
 							}

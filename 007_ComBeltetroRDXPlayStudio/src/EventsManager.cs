@@ -6,9 +6,8 @@ using System.Threading;
 using Com.Beltetro.RD.Core.CommonUtils;
 using Com.Beltetro.RD.Core.Communcations;
 using Com.Beltetro.RD.CommonUtils.Base;
-using Com.Beltetro.RD.XPlayCommander.XPlayCommands;
+using static Com.Beltetro.RD.XPlayCommander.XPlayCommands;
 using System.Windows.Forms;
-using Com.Beltetro.RD.XPlayMediaEngine;
 using WMPLib;
 using System.IO;
 using System.Data;
@@ -62,6 +61,8 @@ namespace Com.Beltetro.RD.XPlayStudio
 			XPServer = ServerObject;
 			MPC = new MPlayerCore();
 			MPC.OnTrackChanged += new MPlayerCore.TrackChanged(this.MPC_OnTrackChanged);
+			EventTimer.Elapsed += new System.Timers.ElapsedEventHandler(this.EventTimer_Tick);
+			EventTimer.Start();
 		}
 
 		void InitEncoder(EncoderCore.SessionInfo Session)
@@ -84,9 +85,10 @@ namespace Com.Beltetro.RD.XPlayStudio
 		public void StartServer () {
 			CommonUtilsClass CU = new CommonUtilsClass();
 			CU.REG_KEY = "XPlayStudio";
+			this.DoExit = false;
 			string ServerName = "";
 			string ServerPort = "";
-			ServerName = CU.ReadReg("ServerName", "localhost").ToString();
+			ServerName = CU.ReadReg("ServerName", (object)"localhost").ToString();
 			ServerPort = CU.ReadReg("ServerPort", 6608).ToString();
 
 			//Publish Port Service
@@ -140,7 +142,7 @@ namespace Com.Beltetro.RD.XPlayStudio
 					MessageClass Msg = ((MessageClass)(XPServer.ReadQueue.Dequeue()));
 					CommandBuilder CM = new CommandBuilder(Msg.ReadMessage());
 					for (int x = 0; x < CM.GetCommand.Length; x++) {
-						switch (CM.GetCommand[x].ComType) {
+						switch ((CommandID)CM.GetCommand[x].ComType) {
 							case CommandID.CmdGetSecurityKey:
 								this.GetSecurityKey((byte[])CM.GetComItemByID(System.Guid.Parse(CM.GetCommand[x].CommandID))[0].ItemBit, CM.GetCommand[x].CommandID, Msg.ConnectionID);
 								break;
@@ -383,7 +385,7 @@ namespace Com.Beltetro.RD.XPlayStudio
 			DsLookup.TLookupRow r;
 			
 			foreach (string subFolder in DriveDir) {
-				VI = new VolumeInfo(new Uri(subFolder));
+				VI = new VolumeInfo(new Uri(new Uri("file:///"), subFolder));
 			    r = DS.TLookup.NewTLookupRow();
 			    r.LName = subFolder + " (" + VI.Label +")";
 			    r.lValue = subFolder;
