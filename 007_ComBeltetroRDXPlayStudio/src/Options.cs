@@ -59,6 +59,7 @@ namespace Com.Beltetro.RD.XPlayStudio
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
 			this.Text = "Options";
 			LoadServer();
+			InitMedia();
 		}
 
 		/// <summary>Puts a label and its control on row Row of a page.</summary>
@@ -112,6 +113,7 @@ namespace Com.Beltetro.RD.XPlayStudio
 				CU.DeleteReg(GlobalDeclarations.AUTOSTART_PATH, GlobalDeclarations.AUTOSTART_KEY);
 			if (this.cbCDDrive.SelectedItem != null)
 				CU.SaveReg(GlobalDeclarations.CD_KEY, ((ComboObject)this.cbCDDrive.SelectedItem).Value);
+			SaveTV();
 			this.IsRestartServer = true;
 			this.DialogResult = System.Windows.Forms.DialogResult.OK;
 		}
