@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 using Microsoft.WindowsCE.Forms;
-using ComunicationSX;
 using Com.Beltetro.RD.Common;
 using Com.Beltetro.RD.Core;
 

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using Com.Beltetro.RD.Core.Communcations;
-using XPlayCommands;
+using static Com.Beltetro.RD.XPlayCommander.XPlayCommands;
 using System.Drawing;
 using System.Data;
 namespace Com.Beltetro.RD.XPlayCommander

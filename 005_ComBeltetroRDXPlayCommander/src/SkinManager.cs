@@ -167,6 +167,8 @@ namespace Com.Beltetro.RD.XPlayCommander
 							InitScreen(SKIN_APPSEL, this.MForm , ClientCom, true, GlobalDeclarations.Skins.AppSelection);
 							GlobalDeclarations G = new GlobalDeclarations();
 							SendCommand(ClientCom, XPlayCommands.CommandID.SetHandHeldIP, "DeviceID", G.GetDeviceID());
+							// Starts the connection check chain, as a reconnect at CTEST4 does.
+							CurrAppStatus.SYSConReminderID = TempRm.Remind(ReminderType.Connect,"CTEST1",5000);
 						}
 						else
 						{
@@ -893,7 +895,7 @@ namespace Com.Beltetro.RD.XPlayCommander
 					// After a stop, the screen returns to the tab it came from: the playlist or
 					// file browser for file sessions, media selection otherwise.
 					case ReminderType.StreamingStop:
-						((Label)this.MForm.CDMEDIAINFO).Visible = false;
+						((TextBox)this.MForm.CDMEDIAINFO).Visible = false;
 						this.MForm.TKeyHook.StopKeyHook();
 						if(this.CurrentSessionType == GlobalDeclarations.SessionType.File)
 						{
@@ -1420,7 +1422,7 @@ namespace Com.Beltetro.RD.XPlayCommander
 					// Pops the form up only when the panel is hidden and a player is running. Then
 					// the 50-pixel info strip shows for 2000 ms.
 					case LocalEvents.ProcessMediaInfo:
-						((Label)this.MForm.CDMEDIAINFO).Text = CurrAppStatus.CurrentMediaInfo;
+						((TextBox)this.MForm.CDMEDIAINFO).Text = CurrAppStatus.CurrentMediaInfo;
 						if(!IsPanelOnTop && this.IsPlayerStarted)
 						{
 							this.MForm.Top = MediaInfoTop;

@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Net;
 using Microsoft.WindowsCE.Forms;
-using ComunicationSX;
 using Com.Beltetro.RD.Common;
 using Com.Beltetro.RD.Core;
 using Com.Beltetro.RD.Core.Communcations;

@@ -1,0 +1,20 @@
+namespace Com.Beltetro.RD.XPlayCommander
+{
+    using System.Runtime.InteropServices;
+
+    /// <summary>
+    /// The WAVEFORMATEX layout that waveOutOpen takes: 16-bit PCM at 44.1 kHz, mono unless
+    /// Channels is set.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    public class WaveFormatEx
+    {
+        public short FormatTag = 1;
+        public short Channels = 1;
+        public int SamplesPerSec = 44100;
+        public int AvgBytesPerSec = 88200;
+        public short BlockAlign = 2;
+        public short BitsPerSample = 16;
+        public short Size = 0;
+    }
+}
