@@ -1261,9 +1261,10 @@ namespace Com.Beltetro.RD.XPlayCommander
 							{
 								pars.Add(new ComboObject( TempResponse[I].ItemName, TempResponse[I].ItemValue));
 							}
-							this.MForm.cbAUXName.DataSource = pars;
 							this.MForm.cbAUXName.DisplayMember = "Display";
 							this.MForm.cbAUXName.ValueMember = "Value";
+							// Bound last, so that the selection it raises already reads Value.
+							this.MForm.cbAUXName.DataSource = pars;
 							Cursor.Current = Cursors.Default;
 							break;
 						}
@@ -1275,9 +1276,10 @@ namespace Com.Beltetro.RD.XPlayCommander
 							{
 								pars.Add(new ComboObject( TempResponse[I].ItemName, TempResponse[I].ItemValue));
 							}
-							this.MForm.cbAUXVideo.DataSource = pars;
 							this.MForm.cbAUXVideo.DisplayMember = "Display";
 							this.MForm.cbAUXVideo.ValueMember = "Value";
+							// Bound last, so that the selection it raises already reads Value.
+							this.MForm.cbAUXVideo.DataSource = pars;
 							this.SendCommand(this.ClientCom, XPlayCommands.CommandID.GetVideoDeviceList);
 							break;
 						}

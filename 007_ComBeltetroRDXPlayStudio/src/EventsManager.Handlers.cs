@@ -59,7 +59,8 @@ namespace Com.Beltetro.RD.XPlayStudio
 
 		private void GetAUXSchemaInfo(CommandBuilder CM)
 		{
-			DsXPlayStudio.AUXInfoRow[] Rows = new DatabaseRoutines().SelectAUXInfo(new Guid(Item(CM, AUX_NAME)));
+			Guid AUXID;
+			DsXPlayStudio.AUXInfoRow[] Rows = Guid.TryParse(Item(CM, AUX_NAME), out AUXID) ? new DatabaseRoutines().SelectAUXInfo(AUXID) : new DsXPlayStudio.AUXInfoRow[0];
 			if (Rows.Length == 0)
 			{
 				this.SendCommand(this.XPServer, CommandID.CmdError, "ErrorMessage", "The AUX schema is not found.");

@@ -36,7 +36,7 @@ BOOL KernelIoControl(int code, void *in, int in_size, unsigned char *out, int ou
     return 1;
 }
 
-static int volume = 0x80008000;
+static int volume = 0x8000;
 
 int waveOutOpen(void **handle, int id, void *format, void *callback, int instance, int flags)
 {
