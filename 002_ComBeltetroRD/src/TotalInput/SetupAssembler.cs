@@ -20,8 +20,8 @@ namespace Com.Beltetro.RD.TotalInput {
                 if (args.Length > 0) {
                     string AppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\";
                     Process Set_Process = new Process();
-                    // The path is quoted so an install folder with spaces still resolves.
-                    Set_Process.StartInfo.FileName = "\"" + AppPath + "WMEncoder.exe\"";
+                    // The path is not quoted: FileName is taken whole, spaces included.
+                    Set_Process.StartInfo.FileName = AppPath + "WMEncoder.exe";
                     Set_Process.Start();
 
                     return;
@@ -33,8 +33,8 @@ namespace Com.Beltetro.RD.TotalInput {
                 Config.SetValue("ServerName", ComputerName);
 
                 Process CabWiz_Process = new Process();
-                CabWiz_Process.StartInfo.FileName = "\"" + BasePath + "cabwiz.exe\"";
-                CabWiz_Process.StartInfo.Arguments = "\"" + BasePath + "XPlayCommander_PPC.inf\"  /dest \"" + BasePath + "\"  /cpu ARMV4 ARM SH3 MIPS X86 WCE420X86";
+                CabWiz_Process.StartInfo.FileName = BasePath + "cabwiz.exe";
+                CabWiz_Process.StartInfo.Arguments = "\"" + BasePath + "XPlayCommander_PPC.inf\"  /dest \"" + BasePath.TrimEnd('\\') + "\"  /cpu ARMV4 ARM SH3 MIPS X86 WCE420X86";
                 CabWiz_Process.Start();
                 // Waiting here ensures the packages are built before the install manager is handed
                 // Setup.ini.
