@@ -68,20 +68,20 @@ namespace XPlay.Tests
         public void RSA_KeyKeptInRegistryIsSharedAndRenewedWhenOld()
         {
             CommonUtilsClass CU = new CommonUtilsClass();
-            CU.REG_KEY = "RSATest";
+            CU.REG_KEY = "Security";
             CU.DeleteReg("RSAKey");
             CU.DeleteReg("RSACreationDate");
 
-            var First = new RSABaseSecurityClass(true, 0, "RSATest");
-            var Second = new RSABaseSecurityClass(true, 0, "RSATest");
+            var First = new RSABaseSecurityClass(true);
+            var Second = new RSABaseSecurityClass(true);
             Assert.Equal("shared", Second.DecryptToString(First.EncryptToString("shared")));
 
-            var Fresh = new RSABaseSecurityClass(true, 5, "RSATest");
+            var Fresh = new RSABaseSecurityClass(true, 5);
             Assert.Equal(First.PublicKey, Fresh.PublicKey);
             CU.SaveReg("RSACreationDate", DateTime.Now.AddMinutes(-10));
-            var Renewed = new RSABaseSecurityClass(true, 5, "RSATest");
+            var Renewed = new RSABaseSecurityClass(true, 5);
             Assert.NotEqual(First.PublicKey, Renewed.PublicKey);
-            Assert.Equal(Renewed.PublicKey, new RSABaseSecurityClass(true, 0, "RSATest").PublicKey);
+            Assert.Equal(Renewed.PublicKey, new RSABaseSecurityClass(true).PublicKey);
         }
 
         [Fact]

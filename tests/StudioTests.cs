@@ -294,5 +294,13 @@ namespace XPlay.Tests
                 Assert.Equal("No AUX device is chosen.", S.Expect(CommandID.CmdError)[0].ItemValue);
             }
         }
+
+        [Fact]
+        public void VolumeInfo_LabelsEveryLogicalDriveAndRefusesAFolder()
+        {
+            foreach (string Drive in Directory.GetLogicalDrives())
+                Assert.False(string.IsNullOrEmpty(new Com.Beltetro.RD.CommonUtils.Base.VolumeInfo(new Uri(new Uri("file:///"), Drive)).Label));
+            Assert.Throws<InvalidVolumeException>(() => new Com.Beltetro.RD.CommonUtils.Base.VolumeInfo(new Uri(Path.GetTempPath())));
+        }
     }
 }
