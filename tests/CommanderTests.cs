@@ -127,11 +127,7 @@ namespace XPlay.Tests
         {
             using (CommanderFixture C = new CommanderFixture())
             {
-                var DB = new Com.Beltetro.RD.XPlayStudio.DatabaseRoutines();
-                var Row = DB.XPlayStudioDS.ProfileInfo.NewProfileInfoRow();
-                Row.ProfileID = Guid.NewGuid().ToString("B");
-                Row.Name = "Pocket";
-                DB.SaveRecord(Row);
+                string Profile = StudioFixture.SaveProfileRow("Pocket");
                 C.Connect();
                 C.Tap("ASXPLAY");
                 Assert.True(C.Until(() => C.Config("DesfaultCD") == "-1"));
@@ -143,7 +139,7 @@ namespace XPlay.Tests
                 C.Tap("OP1OK");
                 Assert.Equal("8090", C.Config("StreamingPortNumber"));
                 Assert.Equal("0", C.Config("DesfaultCD"));
-                Assert.Equal(Row.ProfileID, C.Config("DefaultProfile"));
+                Assert.Equal(Profile, C.Config("DefaultProfile"));
                 Assert.True(C.Until(() => 0.Equals(C.Studio.CU.ReadReg("CDDrive"))));
                 Assert.Equal("MSTV", C.KeyAt("MSTV"));
             }
@@ -259,13 +255,7 @@ namespace XPlay.Tests
         {
             using (CommanderFixture C = new CommanderFixture())
             {
-                var DB = new Com.Beltetro.RD.XPlayStudio.DatabaseRoutines();
-                var TV = DB.SelectTVInfo();
-                TV.TVInfoID = Guid.NewGuid().ToString("B");
-                TV.SourceVideo = "TV Card";
-                TV.TVChannel = 4;
-                TV.TVInputSource = 0;
-                DB.SaveRecord(TV);
+                StudioFixture.SaveTV(4);
                 C.Connect();
                 C.Tap("ASXPLAY");
                 C.Tap("MSTV");
@@ -287,14 +277,7 @@ namespace XPlay.Tests
         {
             using (CommanderFixture C = new CommanderFixture())
             {
-                var DB = new Com.Beltetro.RD.XPlayStudio.DatabaseRoutines();
-                var Row = DB.XPlayStudioDS.AUXInfo.NewAUXInfoRow();
-                Row.AUXID = Guid.NewGuid().ToString("B");
-                Row.Name = "Camera";
-                Row.SourceVideo = "TV Card";
-                Row.SourceAudio = "Line In";
-                Row.InputSource = "1";
-                DB.SaveRecord(Row);
+                StudioFixture.SaveAUX();
                 C.Connect();
                 C.Tap("ASXPLAY");
                 C.Tap("MSAUX");
@@ -302,13 +285,11 @@ namespace XPlay.Tests
                 Assert.Equal("Camera", C.Form.cbAUXName.Text);
                 Assert.Equal("TV Card", C.Form.cbAUXVideo.Text);
                 C.Form.cbAUXInput.SelectedIndex = 1;
-                var Profile = new Com.Beltetro.RD.XPlayStudio.EncoderCore.ProfileInfo();
-                Profile.ProfileID = Guid.NewGuid();
-                new Com.Beltetro.RD.XPlayStudio.EncoderCore(new Com.Beltetro.RD.XPlayStudio.EncoderCore.SessionInfo()).AddProfile(Profile);
-                new ConfigClass(C.AppPath).SetValue("DefaultProfile", Profile.ProfileID.ToString("B"));
+                Guid Profile = StudioFixture.AddProfile();
+                new ConfigClass(C.AppPath).SetValue("DefaultProfile", Profile.ToString("B"));
                 C.Tap("AUXPLAY");
                 Assert.True(C.Until(() => C.KeyAt("CDCSTOP") == "CDCSTOP"));
-                new Com.Beltetro.RD.XPlayStudio.EncoderCore(new Com.Beltetro.RD.XPlayStudio.EncoderCore.SessionInfo()).DeleteProfile(Profile.ProfileID);
+                new Com.Beltetro.RD.XPlayStudio.EncoderCore(new Com.Beltetro.RD.XPlayStudio.EncoderCore.SessionInfo()).DeleteProfile(Profile);
                 C.Tap("CDCSTOP");
                 Assert.True(C.Until(() => C.KeyAt("MSAUX") == "MSAUX"));
             }

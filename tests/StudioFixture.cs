@@ -66,6 +66,51 @@ namespace XPlay.Tests
             return C;
         }
 
+        /// <summary>Stores a profile row only, and returns its ProfileID.</summary>
+        public static string SaveProfileRow(string Name)
+        {
+            var DB = new DatabaseRoutines();
+            var Row = DB.XPlayStudioDS.ProfileInfo.NewProfileInfoRow();
+            Row.ProfileID = Guid.NewGuid().ToString("B");
+            Row.Name = Name;
+            DB.SaveRecord(Row);
+            return Row.ProfileID;
+        }
+
+        /// <summary>Adds a profile, its file and its row, through the encoder core.</summary>
+        public static Guid AddProfile()
+        {
+            EncoderCore.ProfileInfo Profile = new EncoderCore.ProfileInfo();
+            Profile.ProfileID = Guid.NewGuid();
+            Profile.Name = "Test";
+            return new EncoderCore(new EncoderCore.SessionInfo()).AddProfile(Profile);
+        }
+
+        /// <summary>TV settings on the capture card's tuner, without audio.</summary>
+        public static void SaveTV(short Channel)
+        {
+            var DB = new DatabaseRoutines();
+            var TV = DB.SelectTVInfo();
+            TV.TVInfoID = Guid.NewGuid().ToString("B");
+            TV.SourceVideo = "TV Card";
+            TV.TVChannel = Channel;
+            TV.TVInputSource = 0;
+            DB.SaveRecord(TV);
+        }
+
+        /// <summary>An AUX schema "Camera": the capture card's second input and the line in.</summary>
+        public static void SaveAUX()
+        {
+            var DB = new DatabaseRoutines();
+            var Row = DB.XPlayStudioDS.AUXInfo.NewAUXInfoRow();
+            Row.AUXID = Guid.NewGuid().ToString("B");
+            Row.Name = "Camera";
+            Row.SourceVideo = "TV Card";
+            Row.SourceAudio = "Line In";
+            Row.InputSource = "1";
+            DB.SaveRecord(Row);
+        }
+
         public static void Wave(string FileName, int Seconds)
         {
             using (BinaryWriter W = new BinaryWriter(File.Create(FileName)))

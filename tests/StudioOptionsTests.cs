@@ -82,14 +82,11 @@ namespace XPlay.Tests
                 Assert.Equal("Line In", TV[0].SourceAudio);
                 Assert.Equal(1, TV[0].TVInputSource);
 
-                EncoderCore.ProfileInfo Profile = new EncoderCore.ProfileInfo();
-                Profile.ProfileID = Guid.NewGuid();
-                Profile.Name = "TV";
-                new EncoderCore(new EncoderCore.SessionInfo()).AddProfile(Profile);
-                S.Send(CommandID.StartTVPlayer, "StreamingPort", "8080", "DefaultProfile", Profile.ProfileID.ToString());
+                Guid Profile = StudioFixture.AddProfile();
+                S.Send(CommandID.StartTVPlayer, "StreamingPort", "8080", "DefaultProfile", Profile.ToString());
                 Assert.NotNull(S.Expect(CommandID.PlayerPlayTVResponse));
                 Assert.Equal("Channel 11", S.Expect(CommandID.SendMediaInfo)[0].ItemValue);
-                new EncoderCore(new EncoderCore.SessionInfo()).DeleteProfile(Profile.ProfileID);
+                new EncoderCore(new EncoderCore.SessionInfo()).DeleteProfile(Profile);
             }
         }
 

@@ -95,16 +95,11 @@ namespace XPlay.Tests
                 S.Send(CommandID.GetProfiles);
                 Assert.Equal("0", S.Expect(CommandID.SetDefaultCDResponse)[0].ItemValue);
 
-                Guid Profile = Guid.NewGuid();
-                var DB = new DatabaseRoutines();
-                var Row = DB.XPlayStudioDS.ProfileInfo.NewProfileInfoRow();
-                Row.ProfileID = Profile.ToString("B");
-                Row.Name = "Pocket";
-                DB.SaveRecord(Row);
+                string Profile = StudioFixture.SaveProfileRow("Pocket");
                 S.Send(CommandID.GetMPProfiles);
                 var Profiles = S.Expect(CommandID.GetCDsResponse);
                 Assert.Equal(new[] { "Pocket" }, StudioFixture.Names(Profiles));
-                Assert.Equal(new[] { Profile.ToString("B") }, StudioFixture.Values(Profiles));
+                Assert.Equal(new[] { Profile }, StudioFixture.Values(Profiles));
             }
         }
 
@@ -235,13 +230,7 @@ namespace XPlay.Tests
             {
                 S.Send(CommandID.StartTVPlayer, "StreamingPort", "8080", "DefaultProfile", "");
                 Assert.Equal("No TV device is set.", S.Expect(CommandID.CmdError)[0].ItemValue);
-                var DB = new DatabaseRoutines();
-                var TV = DB.SelectTVInfo();
-                TV.TVInfoID = Guid.NewGuid().ToString("B");
-                TV.SourceVideo = "TV Card";
-                TV.TVChannel = 7;
-                TV.TVInputSource = 0;
-                DB.SaveRecord(TV);
+                StudioFixture.SaveTV(7);
 
                 S.Send(CommandID.StartTVPlayer, "StreamingPort", "8080", "DefaultProfile", "");
                 Assert.NotNull(S.Expect(CommandID.PlayerPlayTVResponse));
@@ -264,14 +253,7 @@ namespace XPlay.Tests
         {
             using (StudioFixture S = new StudioFixture())
             {
-                var DB = new DatabaseRoutines();
-                var Row = DB.XPlayStudioDS.AUXInfo.NewAUXInfoRow();
-                Row.AUXID = Guid.NewGuid().ToString("B");
-                Row.Name = "Camera";
-                Row.SourceVideo = "TV Card";
-                Row.SourceAudio = "Line In";
-                Row.InputSource = "1";
-                DB.SaveRecord(Row);
+                StudioFixture.SaveAUX();
 
                 S.Send(CommandID.GetActiveStreams);
                 Assert.Equal(new[] { "Disabled", "Line In" }, StudioFixture.Names(S.Expect(CommandID.GetVideoDeviceListResponse)));
