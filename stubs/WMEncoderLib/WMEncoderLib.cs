@@ -296,14 +296,12 @@ namespace WMEncoderLib
     public interface IWMEncBroadcast
     {
         void set_PortNumber(WMENC_BROADCAST_PROTOCOL enumProtocol, int lPort);
-        int get_PortNumber(WMENC_BROADCAST_PROTOCOL enumProtocol);
     }
 
     internal class Broadcast : IWMEncBroadcast
     {
-        private int Port;
-        public void set_PortNumber(WMENC_BROADCAST_PROTOCOL enumProtocol, int lPort) { Port = lPort; }
-        public int get_PortNumber(WMENC_BROADCAST_PROTOCOL enumProtocol) { return Port; }
+        /// <summary>Nothing is streamed, so the port is not kept.</summary>
+        public void set_PortNumber(WMENC_BROADCAST_PROTOCOL enumProtocol, int lPort) { }
     }
 
     public interface IWMEncDisplayInfo
@@ -358,12 +356,10 @@ namespace WMEncoderLib
 
     public interface IWMEncProfileCollection
     {
-        int Count { get; }
     }
 
     internal class ProfileCollection : IWMEncProfileCollection
     {
-        public int Count { get { return 0; } }
     }
 
     public interface IWMEncoder2

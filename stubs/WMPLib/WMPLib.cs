@@ -221,7 +221,8 @@ namespace WMPLib
     }
 
     /// <summary>
-    /// Keeps the current playlist and item; play, next and previous raise CurrentItemChange.
+    /// Keeps the current playlist and item; play, next and previous raise CurrentItemChange. Pause,
+    /// stop and the fast modes have nothing to do, as nothing plays.
     /// </summary>
     public class WindowsMediaPlayerClass
     {
@@ -236,7 +237,6 @@ namespace WMPLib
         public IWMPPlaylistCollection playlistCollection { get { return new Library(); } }
         public IWMPCdromCollection cdromCollection { get { return new CdromCollection(); } }
         public IWMPDVD dvd { get { return new Dvd(); } }
-        public string playState { get; private set; }
 
         public IWMPPlaylist currentPlaylist
         {
@@ -261,17 +261,16 @@ namespace WMPLib
         {
             if (Current.count == 0) throw new InvalidOperationException("Nothing to play.");
             if (Index < 0) GoTo(0);
-            playState = "playing";
         }
 
-        public void pause() { playState = "paused"; }
+        public void pause() { }
         public void resume() { play(); }
-        public void stop() { playState = "stopped"; }
+        public void stop() { }
         public void next() { GoTo((Index + 1) % Math.Max(1, Current.count)); }
         public void previous() { GoTo((Index + Current.count - 1) % Math.Max(1, Current.count)); }
         public void step(int lStep) { GoTo(Math.Max(0, Math.Min(Current.count - 1, Index + lStep))); }
-        public void fastForward() { playState = "playing"; }
-        public void fastReverse() { playState = "playing"; }
+        public void fastForward() { }
+        public void fastReverse() { }
 
         private void GoTo(int NewIndex)
         {
