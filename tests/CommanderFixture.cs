@@ -30,19 +30,22 @@ namespace XPlay.Tests
             Config.SetValue("IsIPAddress", "True");
             Studio.Client.DisconnectHosts();
             Closer.Interval = 50;
-            Closer.Tick += delegate
-            {
-                foreach (Form Open in new List<Form>(Application.OpenForms.Cast()))
-                {
-                    FieldInfo Text = Open.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-                    if (Text == null) continue;
-                    Messages.Add((string)Text.GetValue(Open));
-                    Open.Close();
-                }
-            };
+            Closer.Tick += delegate { CloseMessageBoxes(Messages); };
             Closer.Start();
             Form = new frmCommander();
             Form.Show();
+        }
+
+        /// <summary>Closes the message boxes that are open and adds their texts to Messages.</summary>
+        public static void CloseMessageBoxes(List<string> Messages)
+        {
+            foreach (Form Open in new List<Form>(Application.OpenForms.Cast()))
+            {
+                FieldInfo Text = Open.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+                if (Text == null) continue;
+                Messages.Add((string)Text.GetValue(Open));
+                Open.Close();
+            }
         }
 
         public SkinManager Skin
@@ -93,6 +96,9 @@ namespace XPlay.Tests
         public void Dispose()
         {
             Closer.Dispose();
+            // The form's own timer is not among its components, so disposing the form leaves it
+            // running its reminders (the connection check) in later tests' message loops.
+            ((System.Windows.Forms.Timer)typeof(frmCommander).GetField("LEventTimer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form)).Dispose();
             if (Skin.ClientCom != null) Skin.ClientCom.DisconnectHosts();
             Form.Dispose();
             Studio.Dispose();

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using System.Windows.Forms;
 using Com.Beltetro.RD.Core.Communcations;
@@ -15,29 +16,38 @@ namespace XPlay.Tests
             return Owner.GetType().GetField(Name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(Owner);
         }
 
-        /// <summary>Clicks a tray menu item; Act runs on the dialog it opens, then closes it.</summary>
+        /// <summary>
+        /// Clicks a tray menu item; Act runs on the dialog it opens, then closes it. A message box
+        /// or a failure in Act closes the dialog too and fails the test instead of leaving it open.
+        /// </summary>
         static T OpenFromMenu<T>(HidenForm Tray, string MenuItem, Action<T> Act) where T : Form
         {
             T Dialog = null;
-            Timer Wait = new Timer();
-            Wait.Interval = 50;
-            Wait.Tick += delegate
+            Exception Failure = null;
+            List<string> Messages = new List<string>();
+            using (Timer Wait = new Timer())
             {
-                foreach (Form F in Application.OpenForms)
+                Wait.Interval = 50;
+                Wait.Tick += delegate
                 {
-                    if (F is T && F.Visible)
+                    CommanderFixture.CloseMessageBoxes(Messages);
+                    foreach (Form F in Application.OpenForms)
                     {
-                        Wait.Stop();
-                        Dialog = (T)F;
-                        Act(Dialog);
-                        if (Dialog.Visible) Dialog.Close();
-                        return;
+                        if (Dialog == null && F is T && F.Visible)
+                        {
+                            Dialog = (T)F;
+                            try { Act(Dialog); }
+                            catch (Exception E) { Failure = E; }
+                            if (Dialog.Visible) Dialog.Close();
+                            return;
+                        }
                     }
-                }
-            };
-            Wait.Start();
-            ((MenuItem)Field(Tray, MenuItem)).PerformClick();
-            Wait.Dispose();
+                };
+                Wait.Start();
+                ((MenuItem)Field(Tray, MenuItem)).PerformClick();
+            }
+            if (Failure != null) throw Failure;
+            Assert.Empty(Messages);
             return Dialog;
         }
 
