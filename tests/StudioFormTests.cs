@@ -80,6 +80,9 @@ namespace XPlay.Tests
                 int NewPort = S.Port + 500;
                 OpenFromMenu<Options>(Tray, "menuItem4", D =>
                 {
+                    foreach (TabPage Page in ((TabControl)D.Controls[0]).TabPages)
+                        foreach (Control C in Page.Controls)
+                            Assert.True(Page.ClientRectangle.Contains(C.Bounds), Page.Text + ": " + C.Text + " " + C.Bounds + " outside " + Page.ClientRectangle);
                     Assert.Equal("127.0.0.1", D.txtServerName.Text);
                     Assert.True(D.chkIsIP.Checked);
                     D.txtServerPort.Text = NewPort.ToString();

@@ -36,7 +36,7 @@ namespace Com.Beltetro.RD.XPlayStudio
 			this.btnOK = new System.Windows.Forms.Button();
 			this.btnCancel = new System.Windows.Forms.Button();
 			this.tabOptions.Location = new System.Drawing.Point(8, 8);
-			this.tabOptions.Size = new System.Drawing.Size(420, 260);
+			this.tabOptions.Size = new System.Drawing.Size(420, 290);
 			this.tabOptions.TabPages.Add(this.tabServer);
 			AddRow(this.tabServer, 0, "Server name", this.txtServerName);
 			AddRow(this.tabServer, 1, "Server port", this.txtServerPort);
@@ -46,14 +46,14 @@ namespace Com.Beltetro.RD.XPlayStudio
 			AddRow(this.tabServer, 3, "", this.chkAutoStart);
 			this.cbCDDrive.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			AddRow(this.tabServer, 4, "CD drive", this.cbCDDrive);
-			this.btnOK.Location = new System.Drawing.Point(272, 276);
+			this.btnOK.Location = new System.Drawing.Point(272, 306);
 			this.btnOK.Text = "OK";
 			this.btnOK.Click += new System.EventHandler(this.btnOK_Click);
 			this.btnCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-			this.btnCancel.Location = new System.Drawing.Point(353, 276);
+			this.btnCancel.Location = new System.Drawing.Point(353, 306);
 			this.btnCancel.Text = "Cancel";
 			this.CancelButton = this.btnCancel;
-			this.ClientSize = new System.Drawing.Size(436, 310);
+			this.ClientSize = new System.Drawing.Size(436, 340);
 			this.Controls.AddRange(new System.Windows.Forms.Control[] { this.tabOptions, this.btnOK, this.btnCancel });
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
