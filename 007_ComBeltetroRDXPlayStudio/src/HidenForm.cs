@@ -188,6 +188,7 @@ namespace Com.Beltetro.RD.XPlayStudio
 
 		private void menuItem9_Click(object sender, System.EventArgs e)
 		{
+			XPSIcon.Visible = false;
 			try
 			{
                 // If startup failed, XPEventsManager may be null. The catch below still closes the
