@@ -2,7 +2,7 @@
  * Stand-in for the Pocket PC's coredll.dll, which this machine lacks: the calls the Commander
  * makes, as a small native library (libcoredll.so) that Mono finds beside the exe.
  *   KernelIoControl  IOCTL_HAL_GET_DEVICEID: a DEVICE_ID made from /etc/machine-id
- *   waveOut*         one output whose volume is kept for the process
+ *   waveOut*         one output whose volume is kept for the process; a PCM format is checked
  *   GetAsyncKeyState no key is down
  *   window and shell calls answer without reading their arguments
  */
@@ -38,27 +38,46 @@ BOOL KernelIoControl(int code, void *in, int in_size, unsigned char *out, int ou
 
 static int volume = 0x8000;
 
-int waveOutOpen(void **handle, int id, void *format, void *callback, int instance, int flags)
+/* WAVEFORMATEX */
+typedef struct {
+    unsigned short format_tag, channels;
+    unsigned int samples_per_sec, avg_bytes_per_sec;
+    unsigned short block_align, bits_per_sample, size;
+} WAVEFORMATEX;
+
+/* A PCM format must have BlockAlign = Channels * BitsPerSample / 8 and
+   AvgBytesPerSec = SamplesPerSec * BlockAlign, else WAVERR_BADFORMAT (32) and no handle. */
+int waveOutOpen(void **handle, int id, WAVEFORMATEX *format, void *callback, int instance, int flags)
 {
+    *handle = NULL;
+    if (format->format_tag == 1
+        && (format->block_align != format->channels * format->bits_per_sample / 8
+            || format->avg_bytes_per_sec != format->samples_per_sec * format->block_align))
+        return 32;
     *handle = (void *)&volume;
     return 0;
 }
 
+/* A handle that waveOutOpen did not give: MMSYSERR_INVALHANDLE (5). */
 int waveOutGetVolume(void *handle, int *value)
 {
+    if (handle != &volume)
+        return 5;
     *value = volume;
     return 0;
 }
 
 int waveOutSetVolume(void *handle, int value)
 {
+    if (handle != &volume)
+        return 5;
     volume = value;
     return 0;
 }
 
 int waveOutClose(void *handle)
 {
-    return 0;
+    return handle == &volume ? 0 : 5;
 }
 
 short GetAsyncKeyState(int key)
