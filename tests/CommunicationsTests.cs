@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Reflection;
 using System.Threading;
 using Com.Beltetro.RD.Core.Communcations;
 using Xunit;
@@ -139,6 +140,54 @@ namespace XPlay.Tests
                 C.DisconnectHosts();
                 S.StopServer();
             }
+        }
+
+        static Thread WriterOf(ComunicatorSXClass Com)
+        {
+            return (Thread)typeof(ClientClass).GetField("Writer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Com);
+        }
+
+        [Fact]
+        public void WriterThreadEndsWithTheLastConnectionAndStartsAgainWithTheNext()
+        {
+            string Key = Guid.NewGuid().ToString("N");
+            int Port;
+            ComunicatorSXClass S = Server(Key, out Port);
+            ComunicatorSXClass C = new ComunicatorSXClass();
+            C.SecurityEnabled = true;
+            C.SystemType = OSType.winCE;
+            C.UserKey = Key;
+            Thread Lost = null;
+            try
+            {
+                for (int Round = 0; Round < 3; Round++)
+                {
+                    Assert.True(C.ConnectToHostByIP("127.0.0.1", Port));
+                    Send(C, MessageType.AppCommand, "round " + Round);
+                    Assert.Equal("round " + Round, Wait(S).ReadMessage());
+                    Thread[] Writers = { WriterOf(C), WriterOf(S) };
+                    C.DisconnectHosts();
+                    Assert.All(Writers, Writer => Assert.True(Writer.Join(2000)));
+                }
+                // The server goes away, then starts again on the same port.
+                Assert.True(C.ConnectToHostByIP("127.0.0.1", Port));
+                Lost = WriterOf(C);
+                S.StopServer();
+                Assert.True(Lost.Join(2000));
+                S.StartServer();
+                Assert.True(C.ConnectToHostByIP("127.0.0.1", Port));
+                Send(C, MessageType.AppCommand, "again");
+                Assert.Equal("again", Wait(S).ReadMessage());
+                Send(S, MessageType.Text, "back");
+                Assert.Equal("back", Wait(C).ReadMessage());
+                Lost = WriterOf(S);
+            }
+            finally
+            {
+                S.StopServer();
+                C.DisconnectHosts();
+            }
+            Assert.True(Lost.Join(2000));
         }
 
         [Fact]

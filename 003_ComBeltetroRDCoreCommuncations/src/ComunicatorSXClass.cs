@@ -212,6 +212,8 @@ namespace Com.Beltetro.RD.Core.Communcations
             {
                 if (LWriteQueue.Count == 0)
                 {
+                    // With no connection left the writer ends; AddConnection starts it again.
+                    lock (LWriteQueue) lock (Connections) if (Connections.Count == 0) { Writer = null; return; }
                     Thread.Sleep(3);
                     continue;
                 }
