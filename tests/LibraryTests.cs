@@ -75,6 +75,8 @@ namespace XPlay.Tests
             var First = new RSABaseSecurityClass(true);
             var Second = new RSABaseSecurityClass(true);
             Assert.Equal("shared", Second.DecryptToString(First.EncryptToString("shared")));
+            Assert.DoesNotContain("RSAKeyValue", CU.ReadReg("RSAKey").ToString());
+            Assert.ThrowsAny<System.Security.Cryptography.CryptographicException>(() => First.EncryptToString(new string('x', 200)));
 
             var Fresh = new RSABaseSecurityClass(true, 5);
             Assert.Equal(First.PublicKey, Fresh.PublicKey);

@@ -47,6 +47,9 @@ namespace Com.Beltetro.RD.Core.CommonUtils
 			catch{
 				return false;
 			}
+			finally {
+				if (rk != null) rk.Close();
+			}
 
 		}
 		public bool RegExists(string Node,string Key) {
@@ -73,6 +76,9 @@ namespace Com.Beltetro.RD.Core.CommonUtils
 			catch{
 				return false;
 			}
+			finally {
+				if (rk != null) rk.Close();
+			}
 
 		}
 		public void SaveReg(string Key,object KeyValue) {
@@ -87,6 +93,9 @@ namespace Com.Beltetro.RD.Core.CommonUtils
                 string sex = ex.Message;
 				//nothing
 			}
+			finally {
+				if (rk != null) rk.Close();
+			}
 		}
 		public void SaveReg(string Node,string Key,object KeyValue) {
 
@@ -99,6 +108,9 @@ namespace Com.Beltetro.RD.Core.CommonUtils
 
 				//nothing
 			}
+			finally {
+				if (rk != null) rk.Close();
+			}
 		}
 		public void DeleteReg(string Node, string Key) {
 
@@ -110,6 +122,9 @@ namespace Com.Beltetro.RD.Core.CommonUtils
 			catch{
 
 				//nothing
+			}
+			finally {
+				if (rk != null) rk.Close();
 			}
 		}
         public void DeleteReg(string Key)
@@ -125,6 +140,10 @@ namespace Com.Beltetro.RD.Core.CommonUtils
             {
                 string sex = ex.Message;
                 //nothing
+            }
+            finally
+            {
+                if (rk != null) rk.Close();
             }
         }
 		public object ReadReg(string Key,object DefaultValue) {
@@ -145,6 +164,9 @@ namespace Com.Beltetro.RD.Core.CommonUtils
 			catch{
 				return null;
 			}
+			finally {
+				if (rk != null) rk.Close();
+			}
 
 		}
 		public object ReadReg(string Node,string Key,object DefaultValue) {
@@ -163,6 +185,9 @@ namespace Com.Beltetro.RD.Core.CommonUtils
 			}
 			catch{
 				return null;
+			}
+			finally {
+				if (rk != null) rk.Close();
 			}
 
 		}

@@ -143,17 +143,17 @@ namespace Com.Beltetro.RD.Core.CommonUtils.Security
                     {
 
                         CU.SaveReg(RSA_CREATION_DATE_KEY, DateTime.Now);
-                        CU.SaveReg(RSA_KEY, RSAP.ToXmlString(true));
+                        CU.SaveReg(RSA_KEY, Seal(RSAP.ToXmlString(true)));
                     }
                     else
                     {
-                        RSAP.FromXmlString(CU.ReadReg(RSA_KEY).ToString());
+                        RSAP.FromXmlString(Unseal(CU.ReadReg(RSA_KEY).ToString()));
                     }
                 }
                 else
                 {
                     CU.SaveReg(RSA_CREATION_DATE_KEY, DateTime.Now);
-                    CU.SaveReg(RSA_KEY, RSAP.ToXmlString(true));
+                    CU.SaveReg(RSA_KEY, Seal(RSAP.ToXmlString(true)));
                 }
 
             }
@@ -162,15 +162,27 @@ namespace Com.Beltetro.RD.Core.CommonUtils.Security
                 if (ReadKeyFromReg)
                 {
                     if (CU.RegExists(RSA_KEY))
-                        RSAP.FromXmlString(CU.ReadReg(RSA_KEY).ToString());
+                        RSAP.FromXmlString(Unseal(CU.ReadReg(RSA_KEY).ToString()));
                     else
                     {
                         CU.SaveReg(RSA_CREATION_DATE_KEY, DateTime.Now);
-                        CU.SaveReg(RSA_KEY, RSAP.ToXmlString(true));
+                        CU.SaveReg(RSA_KEY, Seal(RSAP.ToXmlString(true)));
                     }
                 }
             }
 		}
+        /// <summary>
+        /// The key pair is kept in the registry sealed for the current user (DPAPI), not as
+        /// plain XML.
+        /// </summary>
+        private static string Seal(string KeyXml)
+        {
+            return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(KeyXml), null, DataProtectionScope.CurrentUser));
+        }
+        private static string Unseal(string SealedKey)
+        {
+            return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(SealedKey), null, DataProtectionScope.CurrentUser));
+        }
 		public string PublicKey {
 			
 			get{
@@ -183,11 +195,11 @@ namespace Com.Beltetro.RD.Core.CommonUtils.Security
 		public byte[] Encrypt(string Message) {
 
 			try{
-				return Encrypt(Encoding.ASCII.GetBytes(Message));
+				return Encrypt(Encoding.UTF8.GetBytes(Message));
 			}
 			catch(Exception){
 
-				return new byte[0];
+				throw;
 			}
 
 		}
@@ -198,7 +210,7 @@ namespace Com.Beltetro.RD.Core.CommonUtils.Security
 			}
 			catch(Exception){
 
-				return new byte[0];
+				throw;
 			}
 
 		}
@@ -220,11 +232,11 @@ namespace Com.Beltetro.RD.Core.CommonUtils.Security
 		}
 		public string DecryptToString(byte[] Message) {
 
-			return Encoding.ASCII.GetString(Decrypt(Message));
+			return Encoding.UTF8.GetString(Decrypt(Message));
 		}
 		public string DecryptToString(string Message) {
 
-			return Encoding.ASCII.GetString(Decrypt(Convert.FromBase64CharArray(Message.ToCharArray(),0,Message.Length)));
+			return Encoding.UTF8.GetString(Decrypt(Convert.FromBase64CharArray(Message.ToCharArray(),0,Message.Length)));
 		}
 
 	}
