@@ -55,6 +55,15 @@ namespace XPlay.Tests
                 Assert.False(System.IO.File.Exists(File));
                 Assert.Empty(new DatabaseRoutines().SelectProfile(ID));
                 Assert.Empty(O.lstProfiles.Items);
+
+                // A data file that does not load is not written over.
+                string DB = Path.Combine(S.Dir, "db.xml");
+                StudioFixture.SaveProfileRow("Kept");
+                string Kept = System.IO.File.ReadAllText(DB);
+                Kept = Kept.Substring(0, Kept.Length - 20);
+                System.IO.File.WriteAllText(DB, Kept);
+                StudioFixture.SaveProfileRow("New");
+                Assert.Equal(Kept, System.IO.File.ReadAllText(DB));
             }
         }
 
@@ -63,8 +72,11 @@ namespace XPlay.Tests
         {
             using (StudioFixture S = new StudioFixture())
             {
+                Environment.SetEnvironmentVariable("XPLAY_WME_DEVICES", "video:TV Card=Tuner,Composite;video:Camera=Composite;audio:Line In");
                 using (Options O = new Options())
                 {
+                    Assert.Equal(new[] { "Disabled", "TV Card" }, O.cbTVVideo.Items.Cast<ComboObject>().Select(CO => CO.Display));
+                    Assert.Contains("Camera", O.cbAUXVideo.Items.Cast<ComboObject>().Select(CO => CO.Display));
                     Pick(O.cbTVVideo, "TV Card");
                     Pick(O.cbTVInput, "Composite");
                     Pick(O.cbTVAudio, "Line In");

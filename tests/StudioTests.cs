@@ -181,6 +181,11 @@ namespace XPlay.Tests
         {
             using (StudioFixture S = new StudioFixture())
             {
+                foreach (CommandID Early in new[] { CommandID.PlayerNextFiles, CommandID.PlayerPrevFiles, CommandID.PlayerPauseFiles, CommandID.PlayerStopFiles, CommandID.PlayerStopAUX })
+                    S.Send(Early);
+                S.Send(CommandID.IsConnected);
+                Assert.NotNull(S.Expect(CommandID.IsConnected));
+
                 Environment.SetEnvironmentVariable("XPLAY_WME_FILE_SECONDS", "30");
                 S.Send(CommandID.StartPlayerPlayListFiles, "StreamingPort", "8080", "DefaultProfile", "", "PlayListID", Path.Combine(S.Dir, "music"));
                 Assert.Equal("one", S.Expect(CommandID.SendMediaInfo)[0].ItemValue);
@@ -199,6 +204,15 @@ namespace XPlay.Tests
                 S.Send(CommandID.StartPlayerMediaFiles, "StreamingPort", "8080", "DefaultProfile", "", "ItemID", Path.Combine(S.Dir, "music", "one.wav"));
                 Assert.NotNull(S.Expect(CommandID.PlayerPlayResponse));
                 Assert.NotNull(S.Expect(CommandID.PlayerMediaEnded));
+
+                // Prev from the first item plays the last, "two", which ends the session: "one"
+                // does not roll over after it.
+                Environment.SetEnvironmentVariable("XPLAY_WME_FILE_SECONDS", "2");
+                S.Send(CommandID.StartPlayerPlayListFiles, "StreamingPort", "8080", "DefaultProfile", "", "PlayListID", Path.Combine(S.Dir, "music"));
+                Assert.Equal("one", S.Expect(CommandID.SendMediaInfo)[0].ItemValue);
+                S.Send(CommandID.PlayerPrevFiles);
+                Assert.Equal("two", S.Expect(CommandID.SendMediaInfo)[0].ItemValue);
+                Assert.Null(S.Expect(CommandID.SendMediaInfo, 3500));
             }
         }
 

@@ -54,6 +54,7 @@ namespace Com.Beltetro.RD.XPlayStudio
 
 
         protected DsXPlayStudio GlobalDS;
+        private bool LoadFailed;
 
         /// <summary>
         /// Exposes the live dataset, so changes made through it are saved only by SaveDB.
@@ -70,8 +71,8 @@ namespace Com.Beltetro.RD.XPlayStudio
                 GlobalDS = new DsXPlayStudio();
 
                 // When no file exists yet, an empty dataset is written out so that the file is
-                // there on the next start. Load and save errors are swallowed, so the dataset may
-                // be empty or partly read.
+                // there on the next start. A file that fails to load leaves the dataset empty or
+                // partly read, and is never written over: SaveDB then returns false.
                 if (File.Exists(ReadDBPath))
                     GlobalDS.ReadXml(ReadDBPath);
                 else
@@ -82,6 +83,7 @@ namespace Com.Beltetro.RD.XPlayStudio
             }
             catch
             {
+                LoadFailed = true;
             }
         }
 
@@ -115,10 +117,14 @@ namespace Com.Beltetro.RD.XPlayStudio
                     }
                     else
                     {
-                        path = Path.GetFullPath(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase) + "\\" + DefaultPath;
+                        path = DefaultPath;
                     }
                 }
                 catch { }
+                finally
+                {
+                    if (myReg != null) myReg.Close();
+                }
                 
                 return path;
             }
@@ -132,6 +138,7 @@ namespace Com.Beltetro.RD.XPlayStudio
         {
             try
             {
+                if (LoadFailed) return false;
                 GlobalDS.WriteXml(ReadDBPath);
                 return true;
             }

@@ -146,8 +146,8 @@ namespace Com.Beltetro.RD.XPlayStudio
 				WMEncProfile2 objEncProfile = new WMEncProfile2Class();
 				string ProfilePath = ReadProfilePath + "audioprofile.prx";
 				// Chooses the profile all groups share. An item with both sources discards the
-				// in-memory profile and selects the ProfileID file. An item without audio fills
-				// the in-memory profile, but only while no file has been chosen.
+				// in-memory profile and selects the ProfileID file. The first item without audio
+				// fills the in-memory profile, but only while no file has been chosen.
 				foreach(PlayItemInfo TempPII in lSessionInfo.PlayItems)
 				{
 					string SourceVideoCheck =  string.Empty;
@@ -167,7 +167,7 @@ namespace Com.Beltetro.RD.XPlayStudio
 					}
 					else
 					{
-						if(SourceAudioCheck == string.Empty && objEncProfile != null)
+						if(SourceAudioCheck == string.Empty && objEncProfile != null && ProfilePath != string.Empty)
 						{
 							ProfilePath = string.Empty;
 							ProfileInfo TempProfileInfo = GetProfile(lSessionInfo.ProfileID);
@@ -448,9 +448,11 @@ namespace Com.Beltetro.RD.XPlayStudio
 			{
 				if(lSessionInfo.PlayItems.Count > 1)
 				{
+					// Moves each group before its predecessor from the end, so A,B,C becomes
+					// C,A,B and the new first group is made active.
 					for(int i = Encoder.SourceGroupCollection.Count -1 ; i >0 ;i--)
 					{
-						Encoder.SourceGroupCollection.Move(Encoder.SourceGroupCollection.Item(i - 1),Encoder.SourceGroupCollection.Item(i));
+						Encoder.SourceGroupCollection.Move(Encoder.SourceGroupCollection.Item(i),Encoder.SourceGroupCollection.Item(i - 1));
 					}
 					Encoder.SourceGroupCollection.Active = Encoder.SourceGroupCollection.Item(0);
 				}
@@ -736,15 +738,21 @@ namespace Com.Beltetro.RD.XPlayStudio
 
 		/// <summary>
 		/// Rewrites the file through delete and add without touching the database, then updates the
-		/// row. The results of DeleteProfile and AddProfile are not checked.
+		/// row. When the add fails, the old file is written back, the row is left and false is
+		/// returned.
 		/// </summary>
 		public bool UpdateProfile(ProfileInfo UpdateProfileInfo)
 		{
 			try
 			{
 				DatabaseRoutines objDBRoutine = new DatabaseRoutines();
+				WMEncProfile2 OldProfile = GetProfileRaw(UpdateProfileInfo.ProfileID);
 				DeleteProfile(UpdateProfileInfo.ProfileID,false);
-				AddProfile(UpdateProfileInfo,false);
+				if(AddProfile(UpdateProfileInfo,false) == Guid.Empty)
+				{
+					if(OldProfile != null) OldProfile.SaveToFile(ReadProfilePath+ UpdateProfileInfo.ProfileID.ToString("B")+ ".prx");
+					return false;
+				}
 				DsXPlayStudio.ProfileInfoRow UpdateInfo = objDBRoutine.XPlayStudioDS.ProfileInfo.NewProfileInfoRow();
 				UpdateInfo.ProfileID = UpdateProfileInfo.ProfileID.ToString("B");
 				UpdateInfo.Name = UpdateProfileInfo.Name;
@@ -795,8 +803,9 @@ namespace Com.Beltetro.RD.XPlayStudio
 						try
 						{
 							// Each device is probed through GetTVSources, which builds and resets
-							// a temporary encoder.
-							GetTVSources(TempSimple.ItemName,CheckIsTV);
+							// a temporary encoder. A TV probe that fails, on a device without a
+							// tuner, lists no inputs and leaves the device out.
+							if(GetTVSources(TempSimple.ItemName,CheckIsTV).Count == 0 && CheckIsTV) continue;
 							AudioSources.Add(new ComboObject(TempSimple.ItemName,TempSimple.ItemID));
 						}
 						catch{}

@@ -127,7 +127,15 @@ namespace Com.Beltetro.RD.XPlayStudio
 			{
 				if (Directory.Exists(PlayListID))
 				{
-					string[] Files = Directory.GetFiles(PlayListID);
+					string[] Files;
+					try
+					{
+						Files = Directory.GetFiles(PlayListID);
+					}
+					catch (UnauthorizedAccessException)
+					{
+						Files = new string[0];
+					}
 					Array.Sort(Files);
 					foreach (string FileName in Files)
 					{

@@ -251,32 +251,32 @@ namespace Com.Beltetro.RD.XPlayStudio
 								break;
 							case CommandID.CmdFilesPlay_Next:
 								this.CurrentPlayerActivityCommand = PlayerActivity.FileNext;
-								this.XPSEC.NextSourceEncoder();
+								if (XPSEC != null) this.XPSEC.NextSourceEncoder();
 								break;
 							case CommandID.CmdFilesPlay_Prev:
 								this.CurrentPlayerActivityCommand = PlayerActivity.FilePrev;
-								this.XPSEC.PrevSourceEncoder();
+								if (XPSEC != null) this.XPSEC.PrevSourceEncoder();
 								break;
 							case CommandID.CmdFilesPlay_Pause:
-								this.XPSEC.PauseEncoder(this.CurrentSession);
+								if (XPSEC != null) this.XPSEC.PauseEncoder(this.CurrentSession);
 								break;
 							case CommandID.CmdFilesPlay_UnPause:
-								this.XPSEC.PauseEncoder(this.CurrentSession);
+								if (XPSEC != null) this.XPSEC.PauseEncoder(this.CurrentSession);
 								break;
 							case CommandID.CmdFilesPlay_Stop:
 								this.IsPlayerStarted = false;
-								XPSEC.StopEncoder();
+								if (XPSEC != null) XPSEC.StopEncoder();
 								this.CurrentSession = Guid.Empty;
 								break;
 							case CommandID.CmdAuxPause:
-								XPSEC.PauseEncoder(CurrentSession);
+								if (XPSEC != null) XPSEC.PauseEncoder(CurrentSession);
 								break;
 							case CommandID.CmdAuxPlay:
 								this.PlayAUX(CM);
 								break;
 							case CommandID.CmdAuxStop:
 								this.IsPlayerStarted = false;
-								XPSEC.StopEncoder();
+								if (XPSEC != null) XPSEC.StopEncoder();
 								this.CurrentSession = Guid.Empty;
 								break;
 							case CommandID.CmdTVGetCurrentSchemaID:
@@ -354,8 +354,15 @@ namespace Com.Beltetro.RD.XPlayStudio
 			if (DI.Exists){
 				
 				DsLookup DS	 = new DsLookup();
-				DirectoryInfo[] Directorys = DI.GetDirectories();
-				FileInfo [] Files = DI.GetFiles();
+				DirectoryInfo[] Directorys;
+				FileInfo [] Files;
+				try {
+					Directorys = DI.GetDirectories();
+					Files = DI.GetFiles();
+				} catch (UnauthorizedAccessException) {
+					// A folder the server may not read is answered as one that is not there.
+					return null;
+				}
 	
 				foreach (DirectoryInfo Folder in Directorys){
 					r = DS.TLookup.NewTLookupRow();

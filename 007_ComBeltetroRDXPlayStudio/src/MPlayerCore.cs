@@ -390,6 +390,7 @@ namespace Com.Beltetro.RD.XPlayStudio
 				// Library playlists are media items whose MediaType is "playlist". Every playlist
 				// with the same name is filled under one generated ID.
 				PS = WMPC.mediaCollection.getByAttribute("MediaType","playlist");
+				ArrayList Names = new ArrayList();
             
 				for (int r = 0;r<PS.count;r++)
 				{
@@ -398,6 +399,8 @@ namespace Com.Beltetro.RD.XPlayStudio
 					try
 					{
 						IWMPMedia M = PS[r];
+						if (Names.Contains(M.name)) continue;
+						Names.Add(M.name);
                     
 						DsPlayList.PlayListRow PLR = DS.PlayList.NewPlayListRow();
 						Guid  GD = Guid.NewGuid();

@@ -194,7 +194,7 @@ namespace WMEncoderLib
         public Tuple<WMENC_SOURCE_TYPE, string, string[]> Device;
         public Source(WMENC_SOURCE_TYPE Type) { this.Type = Type; }
         public short Input { get; set; }
-        public short Channel { get; set; }
+        private short LChannel;
         public WMENC_VIDEO_OPTIMIZATION Optimization { get; set; }
 
         public void SetInput(string bstrInput, string bstrScheme, string bstrStreamName)
@@ -208,6 +208,17 @@ namespace WMEncoderLib
             {
                 if (!System.IO.File.Exists(bstrInput)) throw new FileNotFoundException(bstrInput);
                 File = bstrInput;
+            }
+        }
+
+        /// <summary>Only a device with a "Tuner" input has a channel.</summary>
+        public short Channel
+        {
+            get { return LChannel; }
+            set
+            {
+                if (Device != null && !Device.Item3.Contains("Tuner")) throw new InvalidOperationException("The device has no tuner: " + Device.Item2);
+                LChannel = value;
             }
         }
 
