@@ -190,11 +190,14 @@ namespace XPlay.Tests
                 Assert.Contains("http://127.0.0.1:8080/*", File.ReadAllText(C.AppPath + "XPlayStartPlayer.ASX"));
                 Assert.True(C.Until(() => C.Form.CDMEDIAINFO.Text == "one\r\nDuration: 00:00:03"));
 
-                int Volume = new WaveCore().GetVolume();
+                // A step moves both channels from the left one's level.
+                WaveCore Wave = new WaveCore();
+                Wave.SetVolume(unchecked((int)0x80008000));
                 C.Tap("CDCVOLUMEUP");
-                Assert.Equal(Volume + 10000, new WaveCore().GetVolume());
+                Assert.Equal(unchecked((int)0xA710A710), Wave.GetVolume());
+                Wave.SetVolume(0x40004000);
                 C.Tap("CDCVOLUMEDOWN");
-                Assert.Equal(Volume, new WaveCore().GetVolume());
+                Assert.Equal(0x18F018F0, Wave.GetVolume());
                 C.Tap("CDCPAUSE");
                 C.Tap("CDCPLAY");
                 C.Tap("CDCHIDEPANEL");
@@ -267,6 +270,9 @@ namespace XPlay.Tests
                 C.Tap("TVC2");
                 Assert.Equal("Channel - 12", C.Form.CDMEDIAINFO.Text);
                 Assert.True(C.Until(() => C.Form.CDMEDIAINFO.Text == "Channel 12"));
+                foreach (string Digit in new[] { "TVC1", "TVC2", "TVC3", "TVC4", "TVC7" })
+                    C.Tap(Digit);
+                Assert.True(C.Until(() => C.Form.CDMEDIAINFO.Text == "Channel 7"));
                 C.Tap("TVCSTOPSESSION");
                 Assert.True(C.Until(() => C.KeyAt("MSTV") == "MSTV"));
             }

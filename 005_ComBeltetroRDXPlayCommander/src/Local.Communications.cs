@@ -64,6 +64,7 @@ namespace Com.Beltetro.RD.XPlayCommander
                     if (SecureKey == string.Empty)
                     {
                         SecureKey = GetSecureKeyFromServer();
+                        if (CLL != null) CLL.DisconnectHosts();
                         if (SecureKey != string.Empty)
                         {
                             ConfObj.SetValue(GlobalDeclarations.CONFIG_SECURETY_KEY, SecureKey);

@@ -553,8 +553,9 @@ namespace Com.Beltetro.RD.XPlayCommander
 				// Removing the pending send first means only the last digit's timer can fire.
 				this.TempRm.Remove(this.ChannelReminderID);
 				CurrAppStatus.CurrentChannel = CurrAppStatus.CurrentChannel + Channel;
-				// At most three digits are accepted. At four or more no send is scheduled, and the
-				// info text falls back to OldChannel without being redisplayed.
+				// At most three digits are accepted. A fourth drops the digits without a send, so the
+				// next digit starts a new number, and the info text falls back to OldChannel without
+				// being redisplayed.
 				if(CurrAppStatus.CurrentChannel.Length < 4)
 				{
 
@@ -567,6 +568,7 @@ namespace Com.Beltetro.RD.XPlayCommander
 				{
 
 					CurrAppStatus.CurrentMediaInfo = "Channel - " + CurrAppStatus.OldChannel;
+					CurrAppStatus.CurrentChannel = string.Empty;
 
 				}
 			}
@@ -1121,7 +1123,7 @@ namespace Com.Beltetro.RD.XPlayCommander
 							// message text, so a flagged error needs at least two items.
 							if(TempResponse.Length > 0 && System.Convert.ToInt32(TempResponse[0].ItemValue) == 1)
 							{
-								SendCommand(ClientCom, XPlayCommands.CommandID.PlayerStop);
+								SendCommand(ClientCom, GetPlayerCommand(XPlayCommands.CommandID.PlayerStop));
 								MessageBox.Show(TempResponse[1].ItemValue, "Error");
 								this.RestoreScreenAfterError();
 							}

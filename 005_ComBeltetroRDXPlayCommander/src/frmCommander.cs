@@ -139,7 +139,7 @@ namespace Com.Beltetro.RD.XPlayCommander
 			// 
 			this.edPortNumber.Location = new System.Drawing.Point(48, 8);
 			this.edPortNumber.Maximum = new System.Decimal(new int[] {
-																		 65000,
+																		 65535,
 																		 0,
 																		 0,
 																		 0});
