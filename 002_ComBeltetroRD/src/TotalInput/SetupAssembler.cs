@@ -50,7 +50,9 @@ namespace Com.Beltetro.RD.TotalInput {
                 // Waiting on this same process cannot finish early, so this is a 10-second pause
                 // before exit.
                 Process.GetCurrentProcess().WaitForExit(10000);
-            } catch {
+            } catch (Exception ex) {
+                Console.Error.WriteLine(ex.Message);
+                Environment.ExitCode = 1;
             }
 
         }
