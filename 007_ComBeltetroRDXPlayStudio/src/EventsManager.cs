@@ -264,9 +264,7 @@ namespace Com.Beltetro.RD.XPlayStudio
 								if (XPSEC != null) this.XPSEC.PauseEncoder(this.CurrentSession);
 								break;
 							case CommandID.CmdFilesPlay_Stop:
-								this.IsPlayerStarted = false;
-								if (XPSEC != null) XPSEC.StopEncoder();
-								this.CurrentSession = Guid.Empty;
+								this.StopSession();
 								break;
 							case CommandID.CmdAuxPause:
 								if (XPSEC != null) XPSEC.PauseEncoder(CurrentSession);
@@ -275,9 +273,7 @@ namespace Com.Beltetro.RD.XPlayStudio
 								this.PlayAUX(CM);
 								break;
 							case CommandID.CmdAuxStop:
-								this.IsPlayerStarted = false;
-								if (XPSEC != null) XPSEC.StopEncoder();
-								this.CurrentSession = Guid.Empty;
+								this.StopSession();
 								break;
 							case CommandID.CmdTVGetCurrentSchemaID:
 								this.TVPanelCommand(CommandID.CmdTVGetCurrentSchemaID, CM);
