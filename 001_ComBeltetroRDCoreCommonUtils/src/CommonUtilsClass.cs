@@ -88,9 +88,8 @@ namespace Com.Beltetro.RD.Core.CommonUtils
 				rk = Registry.LocalMachine.CreateSubKey(REG_PATH + lREG_KEY);
 				rk.SetValue(Key,KeyValue);
 			}
-            catch (Exception ex)
-            {
-                string sex = ex.Message;
+			catch{
+
 				//nothing
 			}
 			finally {
@@ -136,9 +135,8 @@ namespace Com.Beltetro.RD.Core.CommonUtils
                 rk = Registry.LocalMachine.OpenSubKey(REG_PATH + lREG_KEY, true);
                 if (rk != null) rk.DeleteValue(Key, false);
             }
-            catch (Exception ex)
+            catch
             {
-                string sex = ex.Message;
                 //nothing
             }
             finally

@@ -24,7 +24,7 @@ namespace Com.Beltetro.RD.Core.CommonUtils.Security
             else
             {
                 DESP.Key = DESBaseSecurityClass.GetRandomBytes(8);
-                DESP.IV = DESBaseSecurityClass.GetRandomBytes(8); ;
+                DESP.IV = DESBaseSecurityClass.GetRandomBytes(8);
             }
 		}
         public byte[] KeyIV
@@ -96,10 +96,9 @@ namespace Com.Beltetro.RD.Core.CommonUtils.Security
             try
             {
                 IntPtr hProv = Context.AcquireContext(ProvType.PROV_RSA_FULL);
-                bool ret = Crypto.CryptGenRandom(hProv, seed.Length, seed);
-                bNb.Sec.ErrCode err = Error.HandleRetVal(ret);
+                Error.HandleRetVal(Crypto.CryptGenRandom(hProv, seed.Length, seed));
 
-                bool ReleaseContext = Context.ReleaseContext(hProv);
+                Context.ReleaseContext(hProv);
 
                 return seed;
             }
@@ -194,25 +193,11 @@ namespace Com.Beltetro.RD.Core.CommonUtils.Security
 		}
 		public byte[] Encrypt(string Message) {
 
-			try{
-				return Encrypt(Encoding.UTF8.GetBytes(Message));
-			}
-			catch(Exception){
-
-				throw;
-			}
-
+			return Encrypt(Encoding.UTF8.GetBytes(Message));
 		}
 		public byte[] Encrypt(byte[] Message) {
 			
-			try{
-				return RSAP.Encrypt(Message,true);
-			}
-			catch(Exception){
-
-				throw;
-			}
-
+			return RSAP.Encrypt(Message,true);
 		}
 		public string EncryptToString(string Message) {
 
