@@ -40,7 +40,7 @@ namespace Com.Beltetro.RD.XPlayCommander
 			tl.Columns.Add(cl2);
 
 			DataRow row = tl.NewRow();
-			row[0] = "SKIN_FILE";
+			row[0] = GlobalDeclarations.KEY_SKIN_FILE;
 			row[1] = GlobalDeclarations.GetAppPath() + "XDefault.xsk";			
 			tl.Rows.Add(row);
 

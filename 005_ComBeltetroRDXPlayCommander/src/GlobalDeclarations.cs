@@ -201,8 +201,8 @@ namespace Com.Beltetro.RD.XPlayCommander
         #endregion
 
         static int FILE_DEVICE_HAL = 0x00000101;
-        static int FILE_ANY_ACCESS = (int)0x00000000;
-        static int METHOD_BUFFERED = (int)0x00000000;
+        static int FILE_ANY_ACCESS = 0x00000000;
+        static int METHOD_BUFFERED = 0x00000000;
         static int IOCTL_HAL_GET_DEVICEID = FILE_DEVICE_HAL << 16 | FILE_ANY_ACCESS << 14 | 0x00000054 | METHOD_BUFFERED;
 
         public static bool IsWin2003()

@@ -34,8 +34,7 @@ namespace Com.Beltetro.RD.XPlayCommander
 
         public bool BindHardwareButton(int KeyCode)
         {
-            bool Result = UnregisterFunc1((uint)KeyModifiers.Windows, KeyCode);
-            return Result;
+            return UnregisterFunc1((uint)KeyModifiers.Windows, KeyCode);
         }
 
         /// <summary>
@@ -68,8 +67,7 @@ namespace Com.Beltetro.RD.XPlayCommander
         {
             try
             {
-                bool Result = RegisterHotKey(LocalWindowHandler, KeyCode, KeyModifiers.None, KeyCode);
-                return Result;
+                return RegisterHotKey(LocalWindowHandler, KeyCode, KeyModifiers.None, KeyCode);
             }
             catch { return false; }
         }
@@ -78,8 +76,7 @@ namespace Com.Beltetro.RD.XPlayCommander
         {
             try
             {
-                bool Result = UnregisterHotKey(LocalWindowHandler, KeyCode);
-                return Result;
+                return UnregisterHotKey(LocalWindowHandler, KeyCode);
             }
             catch { return false; }
         }

@@ -10,10 +10,10 @@ namespace Com.Beltetro.RD.XPlayCommander
         public Registry()
         {
         }
-        public static readonly RegistryKey LocalMachine = new RegistryKey(unchecked((unchecked((uint)(int)0x80000002))), @"\HKEY_LOCAL_MACHINE", true, true);
-        public static readonly RegistryKey CurrentUser = new RegistryKey(unchecked((unchecked((uint)(int)0x80000001))), @"\HKEY_CURRENT_USER", true, true);
-        public static readonly RegistryKey ClassesRoot = new RegistryKey(unchecked((unchecked((uint)(int)0x80000000))), @"\HKEY_CLASSES_ROOT", true, true);
-        public static readonly RegistryKey Users = new RegistryKey(unchecked((unchecked((uint)(int)0x80000003))), @"\HKEY_USERS", true, true);
+        public static readonly RegistryKey LocalMachine = new RegistryKey((uint)RootKeys.LocalMachine, @"\HKEY_LOCAL_MACHINE", true, true);
+        public static readonly RegistryKey CurrentUser = new RegistryKey((uint)RootKeys.CurrentUser, @"\HKEY_CURRENT_USER", true, true);
+        public static readonly RegistryKey ClassesRoot = new RegistryKey((uint)RootKeys.ClassesRoot, @"\HKEY_CLASSES_ROOT", true, true);
+        public static readonly RegistryKey Users = new RegistryKey((uint)RootKeys.Users, @"\HKEY_USERS", true, true);
     }
 
 }

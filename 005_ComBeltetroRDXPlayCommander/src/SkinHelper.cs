@@ -320,10 +320,8 @@ namespace Com.Beltetro.RD.XPlayCommander
                         break;
                 }
             }
-            catch (Exception EX)
-            {
-                string S = EX.Message;
-            }
+            catch
+            { }
         }
         public void SendCommand(ComunicatorSXClass ClientCom, CommandID CommID, ArrayList Comands)
         {

@@ -277,8 +277,7 @@ namespace Com.Beltetro.RD.XPlayCommander
 					
 						CurrAppStatus.SYSConIsConnected = false;
 						InitScreen(SKIN_APPSEL , this.MForm , ClientCom, IsKeyUp, GlobalDeclarations.Skins.AppSelection);
-						ClientClass CCClass = (ClientClass)this.ClientCom;
-						CCClass.DisconnectHosts();
+						this.ClientCom.DisconnectHosts();
 						InitScreen(SKIN_CONNECT , this.MForm , ClientCom, IsKeyUp, GlobalDeclarations.Skins.Connect);
 						Cursor.Current = Cursors.Default;
 						break;
@@ -510,12 +509,12 @@ namespace Com.Beltetro.RD.XPlayCommander
 							// An empty source is sent when a combo has no selection or holds its
 							// "none" entry. For video that entry is the text "Disabled"; for audio
 							// and input it is the value "-1".
-							if((this.MForm.cbAUXVideo.SelectedValue != null) && (this.MForm.cbAUXVideo.Text.ToString() != "Disabled"))
-								CommandBuilder.BuildCommandItems(ref pars,"AUXVSOURCE", this.MForm.cbAUXVideo.Text.ToString());
+							if((this.MForm.cbAUXVideo.SelectedValue != null) && (this.MForm.cbAUXVideo.Text != "Disabled"))
+								CommandBuilder.BuildCommandItems(ref pars,"AUXVSOURCE", this.MForm.cbAUXVideo.Text);
 							else
 								CommandBuilder.BuildCommandItems(ref pars,"AUXVSOURCE", string.Empty);
 							if((this.MForm.cbAUXAudio.SelectedValue != null) && (this.MForm.cbAUXAudio.SelectedValue.ToString() != "-1"))
-								CommandBuilder.BuildCommandItems(ref pars,"AUXASOURCE", this.MForm.cbAUXAudio.Text.ToString());
+								CommandBuilder.BuildCommandItems(ref pars,"AUXASOURCE", this.MForm.cbAUXAudio.Text);
 							else
 								CommandBuilder.BuildCommandItems(ref pars,"AUXASOURCE", string.Empty);
 							if((this.MForm.cbAUXInput.SelectedValue != null) && (this.MForm.cbAUXInput.SelectedValue.ToString() != "-1"))
@@ -625,9 +624,8 @@ namespace Com.Beltetro.RD.XPlayCommander
 				SkinManager.SetForegroundWindow(hwnd);
 				this.MForm.Refresh();
 			}
-			catch (Exception Ex)
+			catch
 			{
-				string Temp = Ex.Message;
 			}
 		}
 		private void HideFormToBack()
@@ -637,9 +635,8 @@ namespace Com.Beltetro.RD.XPlayCommander
 				int hwnd = SkinManager.FindWindow(null, this.MForm.Text);
 				SkinManager.ShowWindow(hwnd,6);
 			}
-			catch (Exception Ex)
+			catch
 			{
-				string Temp = Ex.Message;
 			}
 		}		
 
@@ -816,10 +813,9 @@ namespace Com.Beltetro.RD.XPlayCommander
 				}
 				
 			}
-			catch(Exception err)
+			catch
 			{
 				Cursor.Current = Cursors.Default;
-				string Error = err.Message;
 			}
 		}
 		/// <summary>
@@ -897,7 +893,7 @@ namespace Com.Beltetro.RD.XPlayCommander
 					// After a stop, the screen returns to the tab it came from: the playlist or
 					// file browser for file sessions, media selection otherwise.
 					case ReminderType.StreamingStop:
-						((TextBox)this.MForm.CDMEDIAINFO).Visible = false;
+						this.MForm.CDMEDIAINFO.Visible = false;
 						this.MForm.TKeyHook.StopKeyHook();
 						if(this.CurrentSessionType == GlobalDeclarations.SessionType.File)
 						{
@@ -938,10 +934,9 @@ namespace Com.Beltetro.RD.XPlayCommander
 						break;
 				}
 			}
-			catch(Exception Ex)
+			catch
 			{
 				Cursor.Current = Cursors.Default;
-				string Error = Ex.Message;
 			}
 			
 		}
@@ -1335,9 +1330,8 @@ namespace Com.Beltetro.RD.XPlayCommander
 					}
 				}
 			}
-			catch (Exception ex)
+			catch
 			{
-				string temp = ex.Message;
 			}
 		}
 		private void RestoreScreenAfterError()
@@ -1426,7 +1420,7 @@ namespace Com.Beltetro.RD.XPlayCommander
 					// Pops the form up only when the panel is hidden and a player is running. Then
 					// the 50-pixel info strip shows for 2000 ms.
 					case LocalEvents.ProcessMediaInfo:
-						((TextBox)this.MForm.CDMEDIAINFO).Text = CurrAppStatus.CurrentMediaInfo;
+						this.MForm.CDMEDIAINFO.Text = CurrAppStatus.CurrentMediaInfo;
 						if(!IsPanelOnTop && this.IsPlayerStarted)
 						{
 							this.MForm.Top = MediaInfoTop;
@@ -1436,9 +1430,8 @@ namespace Com.Beltetro.RD.XPlayCommander
 						break;
 				}
 			}
-			catch(Exception Ex)
+			catch
 			{
-				string Message = Ex.Message;
 			}
 
 		}

@@ -72,8 +72,6 @@ namespace Com.Beltetro.RD.XPlayCommander
 			// built the controls.
 			SkinMObj = new SkinManager(this);
 
-			MenuItem myMenu = new MenuItem();
-			
 			this.SkinMain.MouseDown +=new MouseEventHandler(SkinMain_MouseDown);
 			this.SkinMain.MouseUp +=new MouseEventHandler(SkinMain_MouseUp);	
 			
@@ -331,9 +329,8 @@ namespace Com.Beltetro.RD.XPlayCommander
 			{
 				Application.Run(new frmCommander());
 			}
-			catch (System.Exception ex)
+			catch
 			{
-				string TMP = ex.Message;
 			}
 		}
 		/// <summary>
@@ -344,7 +341,7 @@ namespace Com.Beltetro.RD.XPlayCommander
 			try
 			{
 				System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
-				SkinMObj.ActionBL("XFCONNECT",true);
+				SkinMObj.ActionBL(GlobalDeclarations.SKIN_CONNECT,true);
 				SkinMObj.BringFormToFront();
 			}
 			finally
@@ -408,9 +405,7 @@ namespace Com.Beltetro.RD.XPlayCommander
 				if (Key != string.Empty) 
 				{			
 					ConfigClass c = new ConfigClass(GlobalDeclarations.GetAppPath());							
-					// Stored under the key name SecuretyKey; anything reading it must use the same
-					// spelling.
-					c.SetValue("SecuretyKey",Key);
+					c.SetValue(GlobalDeclarations.CONFIG_SECURETY_KEY,Key);
 					this.edSecureKey.Text = Key;
 				}
 				else
@@ -478,10 +473,8 @@ namespace Com.Beltetro.RD.XPlayCommander
 					SkinMObj.ReminderEvent(ri);
 				}
 			}
-			catch (System.Exception ex)
+			catch
 			{
-				string TMP = ex.Message;
-				
 			}
 			finally
 			{
@@ -510,7 +503,7 @@ namespace Com.Beltetro.RD.XPlayCommander
 				// The "-1" entry is skipped. The display text is sent, not the selected value.
 				if (this.cbAUXVideo.SelectedValue.ToString() != "-1")
 				{
-					SkinMObj.SendCommand(SkinMObj.ClientCom,XPlayCommands.CommandID.CHANGEVSOURCEBYNAME,"VSOURCENAME",this.cbAUXVideo.Text.ToString());		
+					SkinMObj.SendCommand(SkinMObj.ClientCom,XPlayCommands.CommandID.CHANGEVSOURCEBYNAME,"VSOURCENAME",this.cbAUXVideo.Text);		
 				}
 			}		
 		}
