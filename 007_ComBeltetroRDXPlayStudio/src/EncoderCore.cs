@@ -277,9 +277,8 @@ namespace Com.Beltetro.RD.XPlayStudio
 					return false;
 				}
 			}
-			catch(Exception Er)
+			catch
 			{
-				string sk = Er.Message;
 				return false;
 			}
 		}
@@ -646,9 +645,8 @@ namespace Com.Beltetro.RD.XPlayStudio
 				}
 				return NewProfileInfo.ProfileID;
 			}
-			catch(Exception Er)
+			catch
 			{
-				String Msgstr = Er.Message;
 				return System.Guid.Empty;
 			}
 
@@ -1001,7 +999,7 @@ namespace Com.Beltetro.RD.XPlayStudio
 				objEncProf.CompatibilityMode = WMEncoderLib.WMENC_PROFILE_COMPATIBILITY.WMENC_PROFILECOMPATIBILITY_WME;
 				objEncProf.ContentType = 17;
 				objEncProf.AddAudience(200000);
-				objSrcGrp.Profile = (object)objEncProf;
+				objSrcGrp.Profile = objEncProf;
 				objEncoder.PrepareToEncode(true);
 				if(CheckTVChannel)
 				{

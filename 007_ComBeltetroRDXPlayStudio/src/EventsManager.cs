@@ -52,9 +52,9 @@ namespace Com.Beltetro.RD.XPlayStudio
 			t.REG_KEY = "XPlayStudio";
 			
 			//Check first run
-			if (!t.RegExists("ServerName")){
-				t.SaveReg("ServerName", SystemInformation.ComputerName);
-				t.SaveReg("ISIP", false);
+			if (!t.RegExists(GlobalDeclarations.SERVER_NAME_KEY)){
+				t.SaveReg(GlobalDeclarations.SERVER_NAME_KEY, SystemInformation.ComputerName);
+				t.SaveReg(GlobalDeclarations.ISIP_KEY, false);
 			}
 			
 			LReminder = new Reminder();
@@ -88,15 +88,15 @@ namespace Com.Beltetro.RD.XPlayStudio
 			this.DoExit = false;
 			string ServerName = "";
 			string ServerPort = "";
-			ServerName = CU.ReadReg("ServerName", (object)"localhost").ToString();
-			ServerPort = CU.ReadReg("ServerPort", 6608).ToString();
+			ServerName = CU.ReadReg(GlobalDeclarations.SERVER_NAME_KEY, (object)"localhost").ToString();
+			ServerPort = CU.ReadReg(GlobalDeclarations.SERVER_PORT_KEY, 6608).ToString();
 
 			//Publish Port Service
-			this.SPub = new ServicePublisher(new Guid("{7A05EF1C-F487-4BF4-8656-BF96C73BA88E}"));
+			this.SPub = new ServicePublisher(new Guid(GlobalDeclarations.X_PLAY_STUDIO_UDP_SEARCH_ID));
 			this.SPub.PublishServiceEndpoint(ServerName + "," + ServerPort, 1);
 
 			XPServer.SystemType = OSType.Window9x;
-			if (CU.RegExists("ISIP")){
+			if (CU.RegExists(GlobalDeclarations.ISIP_KEY)){
 				XPServer.HostName = ServerName;
 			}else{
 				XPServer.HostIP = ServerName;
@@ -104,11 +104,11 @@ namespace Com.Beltetro.RD.XPlayStudio
 
 			XPServer.HostPort = Convert.ToInt32(ServerPort);
 			XPServer.AppType  = HostType.Server;
-			if (CU.RegExists("SecureKey")){
-				XPServer.UserKey  = CU.ReadReg("SecureKey").ToString().Replace("-", "");			
+			if (CU.RegExists(GlobalDeclarations.SERVER_SECURITY_KEY)){
+				XPServer.UserKey  = CU.ReadReg(GlobalDeclarations.SERVER_SECURITY_KEY).ToString().Replace("-", "");			
 			}else {
 				Guid Tick = Guid.NewGuid();
-				CU.SaveReg("SecureKey", Tick.ToString());
+				CU.SaveReg(GlobalDeclarations.SERVER_SECURITY_KEY, Tick.ToString());
 				XPServer.UserKey  = Tick.ToString().Replace("-", "");			
 			}
 			XPServer.SecurityEnabled = true;
@@ -442,14 +442,13 @@ namespace Com.Beltetro.RD.XPlayStudio
 		private void SetCDDrive (int CDID)	{
 			CommonUtilsClass CU = new CommonUtilsClass();
 			CU.REG_KEY = "XPlayStudio";
-			CU.SaveReg("CDDrive", (object) CDID);
+			CU.SaveReg(GlobalDeclarations.CD_KEY, CDID);
 		}
 
 		private void GetDefaultCD () {
-			CommandBuilder Cmd = new CommandBuilder(5);
 			CommonUtilsClass CU = new CommonUtilsClass();
 			CU.REG_KEY = "XPlayStudio";
-			this.SendCommand(this.XPServer,  CommandID.CmdCDGetDefault, "DefaultCD", CU.ReadReg("CDDrive", -1).ToString());
+			this.SendCommand(this.XPServer,  CommandID.CmdCDGetDefault, "DefaultCD", CU.ReadReg(GlobalDeclarations.CD_KEY, -1).ToString());
 		}
 	
 		private void GetSecurityKey(byte[] DeviceID, string CommandID, Guid ConnectionID) {
@@ -467,8 +466,8 @@ namespace Com.Beltetro.RD.XPlayStudio
 			Array.Reverse(Par2, 0, Par2.Length);
 			DasD = new Com.Beltetro.RD.Core.CommonUtils.Security.DESBaseSecurityClass(CB.GetLastCommandID.ToByteArray(), Par2);
 
-			if (CU.RegExists("SecureKey")) {
-				Key = DasD.Encrypt(System.Text.Encoding.Unicode.GetBytes(CU.ReadReg("SecureKey").ToString()));
+			if (CU.RegExists(GlobalDeclarations.SERVER_SECURITY_KEY)) {
+				Key = DasD.Encrypt(System.Text.Encoding.Unicode.GetBytes(CU.ReadReg(GlobalDeclarations.SERVER_SECURITY_KEY).ToString()));
 			} else {
 				Key = new byte[0];
 			}

@@ -420,7 +420,7 @@ namespace Com.Beltetro.RD.XPlayStudio
 					catch{}
 				}
 			}
-			catch(Exception Ex){string FE = Ex.Message;}
+			catch{}
 			return DS;
 		}
 
