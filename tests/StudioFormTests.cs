@@ -65,10 +65,10 @@ namespace XPlay.Tests
                 S.Send(CommandID.CmdPing);
                 Assert.NotNull(S.Expect(CommandID.CmdPing));
 
-                About A = OpenFromMenu<About>(Tray, "menuItem1", D => { });
+                About A = OpenFromMenu<About>(Tray, "mitAbout", D => { });
                 Assert.Contains("X-Play Studio", A.Controls[0].Text);
 
-                OpenFromMenu<Activation>(Tray, "menuItem2", D =>
+                OpenFromMenu<Activation>(Tray, "mitActivation", D =>
                 {
                     D.txtSerial.Text = Guid.NewGuid().ToString("B");
                     D.txtKey.Text = "not-a-real-key";
@@ -78,7 +78,7 @@ namespace XPlay.Tests
                 Assert.True(new GlobalDeclarations().ValidateIsTrial(Guid.NewGuid()));
 
                 int NewPort = S.Port + 500;
-                OpenFromMenu<Options>(Tray, "menuItem4", D =>
+                OpenFromMenu<Options>(Tray, "mitOptions", D =>
                 {
                     foreach (TabPage Page in ((TabControl)D.Controls[0]).TabPages)
                         foreach (Control C in Page.Controls)
@@ -99,7 +99,7 @@ namespace XPlay.Tests
                 S.Send(CommandID.CmdPing);
                 Assert.NotNull(S.Expect(CommandID.CmdPing));
 
-                ((MenuItem)Field(Tray, "menuItem9")).PerformClick();
+                ((MenuItem)Field(Tray, "mitExit")).PerformClick();
                 Assert.False(new ComunicatorSXClass().ConnectToHostByIP("127.0.0.1", NewPort));
             }
         }

@@ -14,12 +14,12 @@ namespace Com.Beltetro.RD.XPlayStudio
 	{
 		private System.Windows.Forms.NotifyIcon XPSIcon;
 		private System.Windows.Forms.ContextMenu XPSCMenu;
-		private System.Windows.Forms.MenuItem menuItem1;
-		private System.Windows.Forms.MenuItem menuItem2;
-		private System.Windows.Forms.MenuItem menuItem3;
-		private System.Windows.Forms.MenuItem menuItem4;
-		private System.Windows.Forms.MenuItem menuItem6;
-		private System.Windows.Forms.MenuItem menuItem9;
+		private System.Windows.Forms.MenuItem mitAbout;
+		private System.Windows.Forms.MenuItem mitActivation;
+		private System.Windows.Forms.MenuItem mitOptionsSeparator;
+		private System.Windows.Forms.MenuItem mitOptions;
+		private System.Windows.Forms.MenuItem mitExitSeparator;
+		private System.Windows.Forms.MenuItem mitExit;
 		/// <summary>
 		/// Required designer variable.
 		/// </summary>
@@ -95,12 +95,12 @@ namespace Com.Beltetro.RD.XPlayStudio
             System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(HidenForm));
             this.XPSIcon = new System.Windows.Forms.NotifyIcon(this.components);
             this.XPSCMenu = new System.Windows.Forms.ContextMenu();
-            this.menuItem1 = new System.Windows.Forms.MenuItem();
-            this.menuItem2 = new System.Windows.Forms.MenuItem();
-            this.menuItem3 = new System.Windows.Forms.MenuItem();
-            this.menuItem4 = new System.Windows.Forms.MenuItem();
-            this.menuItem6 = new System.Windows.Forms.MenuItem();
-            this.menuItem9 = new System.Windows.Forms.MenuItem();
+            this.mitAbout = new System.Windows.Forms.MenuItem();
+            this.mitActivation = new System.Windows.Forms.MenuItem();
+            this.mitOptionsSeparator = new System.Windows.Forms.MenuItem();
+            this.mitOptions = new System.Windows.Forms.MenuItem();
+            this.mitExitSeparator = new System.Windows.Forms.MenuItem();
+            this.mitExit = new System.Windows.Forms.MenuItem();
             // 
             // XPSIcon
             // 
@@ -112,46 +112,46 @@ namespace Com.Beltetro.RD.XPlayStudio
             // XPSCMenu
             // 
             this.XPSCMenu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
-            this.menuItem1,
-            this.menuItem2,
-            this.menuItem3,
-            this.menuItem4,
-            this.menuItem6,
-            this.menuItem9});
+            this.mitAbout,
+            this.mitActivation,
+            this.mitOptionsSeparator,
+            this.mitOptions,
+            this.mitExitSeparator,
+            this.mitExit});
             // 
-            // menuItem1
+            // mitAbout
             // 
-            this.menuItem1.Index = 0;
-            this.menuItem1.Text = "About";
-            this.menuItem1.Click += new System.EventHandler(this.menuItem1_Click);
+            this.mitAbout.Index = 0;
+            this.mitAbout.Text = "About";
+            this.mitAbout.Click += new System.EventHandler(this.mitAbout_Click);
             // 
-            // menuItem2
+            // mitActivation
             // 
-            this.menuItem2.Index = 1;
-            this.menuItem2.Text = "Activation";
-            this.menuItem2.Click += new System.EventHandler(this.menuItem2_Click);
+            this.mitActivation.Index = 1;
+            this.mitActivation.Text = "Activation";
+            this.mitActivation.Click += new System.EventHandler(this.mitActivation_Click);
             // 
-            // menuItem3
+            // mitOptionsSeparator
             // 
-            this.menuItem3.Index = 2;
-            this.menuItem3.Text = "-";
+            this.mitOptionsSeparator.Index = 2;
+            this.mitOptionsSeparator.Text = "-";
             // 
-            // menuItem4
+            // mitOptions
             // 
-            this.menuItem4.Index = 3;
-            this.menuItem4.Text = "Options";
-            this.menuItem4.Click += new System.EventHandler(this.menuItem4_Click);
+            this.mitOptions.Index = 3;
+            this.mitOptions.Text = "Options";
+            this.mitOptions.Click += new System.EventHandler(this.mitOptions_Click);
             // 
-            // menuItem6
+            // mitExitSeparator
             // 
-            this.menuItem6.Index = 4;
-            this.menuItem6.Text = "-";
+            this.mitExitSeparator.Index = 4;
+            this.mitExitSeparator.Text = "-";
             // 
-            // menuItem9
+            // mitExit
             // 
-            this.menuItem9.Index = 5;
-            this.menuItem9.Text = "Exit";
-            this.menuItem9.Click += new System.EventHandler(this.menuItem9_Click);
+            this.mitExit.Index = 5;
+            this.mitExit.Text = "Exit";
+            this.mitExit.Click += new System.EventHandler(this.mitExit_Click);
             // 
             // HidenForm
             // 
@@ -160,7 +160,7 @@ namespace Com.Beltetro.RD.XPlayStudio
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Name = "HidenForm";
             this.Text = "XPS";
-            this.Activated += new System.EventHandler(this.Form1_Activated);
+            this.Activated += new System.EventHandler(this.HidenForm_Activated);
 
         }
         #endregion
@@ -174,7 +174,7 @@ namespace Com.Beltetro.RD.XPlayStudio
 			Application.Run(new HidenForm());
 		}
 
-		private void Form1_Activated(object sender, System.EventArgs e)
+		private void HidenForm_Activated(object sender, System.EventArgs e)
 		{
 			// An exit requested in the constructor is carried out here, once Application.Run has
 			// shown the form.
@@ -186,7 +186,7 @@ namespace Com.Beltetro.RD.XPlayStudio
 			Hide();
 		}
 
-		private void menuItem9_Click(object sender, System.EventArgs e)
+		private void mitExit_Click(object sender, System.EventArgs e)
 		{
 			XPSIcon.Visible = false;
 			try
@@ -202,7 +202,7 @@ namespace Com.Beltetro.RD.XPlayStudio
 			}
 		}
 
-		private void menuItem4_Click(object sender, System.EventArgs e)
+		private void mitOptions_Click(object sender, System.EventArgs e)
 		{
 			try
 			{
@@ -228,13 +228,13 @@ namespace Com.Beltetro.RD.XPlayStudio
 
 		}
 
-		private void menuItem1_Click(object sender, System.EventArgs e)
+		private void mitAbout_Click(object sender, System.EventArgs e)
 		{
 			About A = new About();
 			A.ShowDialog();
 		}
 
-		private void menuItem2_Click(object sender, System.EventArgs e)
+		private void mitActivation_Click(object sender, System.EventArgs e)
 		{
 			Activation A = new Activation();
 			A.ShowDialog();
