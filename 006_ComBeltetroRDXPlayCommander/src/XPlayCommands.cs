@@ -185,7 +185,7 @@ namespace Com.Beltetro.RD.XPlayCommander
             PlayerStopAUXResponse = GetAUXSchemaInfo,
             NewConnectionStarted,
             SendUserInfo = NewConnectionStarted,
-            // Members that 006 lacked; the Studio and the Commander name them as below.
+            // Appended after NewConnectionStarted, so the numbers above stay as they are.
             CmdPing,
             IsConnected = CmdPing,
             CmdTVGetFullListID,
@@ -193,7 +193,6 @@ namespace Com.Beltetro.RD.XPlayCommander
             SendError,
             SendStreamingError
         }
-        ;
 
         /// <summary>
         /// The Commander's names for the two message commands, with the numbers of ShowMessage and
