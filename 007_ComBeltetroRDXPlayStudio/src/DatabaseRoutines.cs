@@ -100,7 +100,7 @@ namespace Com.Beltetro.RD.XPlayStudio
 
                 try
                 {
-                    myReg = Registry.LocalMachine.OpenSubKey("SOFTWARE\\BELTETRO\\XPlayStudio");
+                    myReg = Registry.LocalMachine.OpenSubKey(GlobalDeclarations.REG_PATH);
 
                     string mymainpath = System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase;
                     mymainpath = new Uri(mymainpath).LocalPath;

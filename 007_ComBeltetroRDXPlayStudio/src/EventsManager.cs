@@ -12,7 +12,6 @@ using WMPLib;
 using System.IO;
 using System.Data;
 using WMEncoderLib;
-using System.Threading;
 
 namespace Com.Beltetro.RD.XPlayStudio
 {
@@ -139,7 +138,7 @@ namespace Com.Beltetro.RD.XPlayStudio
 					}
 				}
 				if (this.XPServer.ReadQueue.Count > 0) {
-					MessageClass Msg = ((MessageClass)(XPServer.ReadQueue.Dequeue()));
+					MessageClass Msg = (MessageClass)XPServer.ReadQueue.Dequeue();
 					CommandBuilder CM = new CommandBuilder(Msg.ReadMessage());
 					for (int x = 0; x < CM.GetCommand.Length; x++) {
 						switch ((CommandID)CM.GetCommand[x].ComType) {

@@ -15,7 +15,7 @@ namespace Com.Beltetro.RD.XPlayStudio
 		/// be accessed.
 		/// </param>
 		public InvalidVolumeException(Uri VolUri)
-			: base((("Volume information could not be retreived for the path '" + VolUri.LocalPath) + "'. Verify that the path is valid and ends in a trailing backslash, and try again."))
+			: base("Volume information could not be retreived for the path '" + VolUri.LocalPath + "'. Verify that the path is valid and ends in a trailing backslash, and try again.")
 			{
 		}
 
