@@ -541,11 +541,11 @@ namespace Com.Beltetro.RD.XPlayStudio
 			try			
 			{
 				ReminderType Rem = RemInfo.RemType;
-				if ((Rem == ReminderType.TranSchemaChange)) {
+				if (Rem == ReminderType.TranSchemaChange) {
 					this.SendCurrentMediaName((PlayerActivity)((int)RemInfo.ReturnPar), string.Empty, true);
 				}
 			}
-			catch (Exception ex)
+			catch
 			{
 			}
 		}
