@@ -7,8 +7,8 @@ namespace Com.Beltetro.RD.XPlayCommander
     {
         string SessionID;
         bool isKeyHookON;
-        bool IsKeyUPUP;
-        int CountKeyUPUP;
+        bool IsRightKeyHeld;
+        int RightKeyHeldTicks;
         public enum KHEventType
         {
             ShowPlayer
@@ -18,11 +18,10 @@ namespace Com.Beltetro.RD.XPlayCommander
         }
         public KeyHook()
         {
-            Guid SID = System.Guid.Empty;
-            this.SessionID = SID.ToString("B");
+            this.SessionID = Guid.Empty.ToString("B");
             isKeyHookON = false;
-            IsKeyUPUP = false;
-            CountKeyUPUP = 0;
+            IsRightKeyHeld = false;
+            RightKeyHeldTicks = 0;
         }
 
         [DllImport("coredll.dll")]
@@ -63,8 +62,8 @@ namespace Com.Beltetro.RD.XPlayCommander
             {
                 if (Convert.ToBoolean(GetAsyncKeyState(0x27)))
                 {
-                    IsKeyUPUP = true;
-                    CountKeyUPUP++;
+                    IsRightKeyHeld = true;
+                    RightKeyHeldTicks++;
                 }
                 else
                 {
@@ -85,22 +84,22 @@ namespace Com.Beltetro.RD.XPlayCommander
                         return KHEventType.None;
                     }
                 }
-                if (IsKeyUPUP && CountKeyUPUP >= 8)
+                if (IsRightKeyHeld && RightKeyHeldTicks >= 8)
                 {
-                    CountKeyUPUP = 0;
+                    RightKeyHeldTicks = 0;
                     return KHEventType.ShowPlayer;
                 }
                 else
                 {
-                    if (!IsKeyUPUP && CountKeyUPUP > 0)
+                    if (!IsRightKeyHeld && RightKeyHeldTicks > 0)
                     {
 
-                        CountKeyUPUP = 0;
+                        RightKeyHeldTicks = 0;
                         return KHEventType.Next;
                     }
                     else
                     {
-                        IsKeyUPUP = false;
+                        IsRightKeyHeld = false;
                     }
                 }
                 if (Convert.ToBoolean(GetAsyncKeyState(0x86)))
