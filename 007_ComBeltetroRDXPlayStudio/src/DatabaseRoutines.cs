@@ -115,10 +115,6 @@ namespace Com.Beltetro.RD.XPlayStudio
                     {
                         path = (string)myReg.GetValue(DBPATH_KEY, DefaultPath);
                     }
-                    else
-                    {
-                        path = DefaultPath;
-                    }
                 }
                 catch { }
                 finally
