@@ -53,15 +53,8 @@ namespace Com.Beltetro.RD.XPlayCommander
                 // The level is the left channel's, the low word of the reading; both channels are
                 // set to the new level.
                 int volume = GetVolume() & 0xffff;
-                // A level is at most 65535, so no reading is above 80000 and held as -1.
-                if (volume > 80000) {
-                    volume = -1;
-                }
                 // At zero nothing is set and 0 is returned.
-                if ((volume > 0) || (volume == -1)) {
-                    if (volume == -1) {
-                        volume = 0xffff;
-                    }
+                if (volume > 0) {
                     // One step is 10000; from maximum, 65535 - 10000 gives 55535.
                     volume -= 0x2710;
                     if (volume < 0) volume = 0;
@@ -77,19 +70,10 @@ namespace Com.Beltetro.RD.XPlayCommander
         public int VolumeUp() {
             try {
                 int volume = GetVolume() & 0xffff;
-                if (volume > 80000) {
-                    volume = -1;
-                }
-                // A level is at most 65535, so a step is always set; from the maximum it sets -1.
-                if (volume <= 0xffff && volume != -1) {
-                    if (volume < -1) {
-                        volume = 0;
-                    }
-                    volume += 0x2710;
-                    // Reaching 65535 sets -1; for example 60000 + 10000 = 70000 becomes -1.
-                    if (volume >= 0xffff) volume = -1;
-                    SetVolume(volume | (volume << 16));
-                }
+                volume += 0x2710;
+                // Reaching 65535 sets -1; for example 60000 + 10000 = 70000 becomes -1.
+                if (volume >= 0xffff) volume = -1;
+                SetVolume(volume | (volume << 16));
                 return volume;
             }
             catch {
